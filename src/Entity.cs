@@ -366,7 +366,7 @@ namespace MeteorMadness
             int points = 0;
             // Points are only given in the three scored modes and only to player one. Otherwise
             // the value is 0, but Destroy is still raised.
-            if (GameSettings.Mode == GameMode.GAME_NORMAL || GameSettings.Mode == GameMode.GAME_HARD || GameSettings.Mode == GameMode.GAME_UNCHAINED)
+            if (GameSettings.Mode == GameMode.GAME_ARCADE || GameSettings.Mode == GameMode.GAME_HARD || GameSettings.Mode == GameMode.GAME_UNCHAINED)
             {
                 if (isAttackerP1)
                 {

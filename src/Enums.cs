@@ -4,6 +4,21 @@ namespace MeteorMadness
     /// Every enum here pins explicit values, so reordering or inserting members keeps existing
     /// numbers. Anything saved or sent as an integer depends on those numbers staying fixed.
     /// </summary>
+    public enum Achievements
+    {
+        DAMN = 0,
+        HALFWAY = 1,
+        THE_END = 2,
+        FOR_SCIENCE = 4,
+        RACER = 5,
+        TIMED = 6,
+        DO_OVER = 7,
+        BLACK_HOLE = 8,
+        CLEAN = 10,
+        REVERIE = 11,
+        MULTIPLAYER = 12
+    }
+
     public enum CellDensity
     {
         DENSITY_LIGHT = 0,
@@ -83,6 +98,11 @@ namespace MeteorMadness
     /// If these travel between peers as integers, both sides need the same numbering. Add new kinds
     /// with a fresh value rather than renumbering.
     /// </summary>
+    public enum MessageIndex
+    {
+        MESSAGE_DISCONNECT = 6
+    }
+
     public enum NetDataFormat
     {
         PlayerData = 0,
@@ -94,7 +114,8 @@ namespace MeteorMadness
         StartGameSignal = 6,
         StartRaceSignal = 7,
         FinishRaceSignal = 8,
-        EndGameSignal = 9
+        EndGameSignal = 9,
+        PlayerPositionUpdate = 10
     }
 
     public enum RenderLayer
@@ -109,5 +130,13 @@ namespace MeteorMadness
         WAIT_FOR_CLIENT = 0,
         WAIT_TO_START = 1,
         RUNNING = 2
+    }
+
+    public enum Unlockable
+    {
+        UNLOCKABLE_VERSUS_MODE = 0,
+        UNLOCKABLE_GAME_CREDITS = 1,
+        UNLOCKABLE_GAMEMODE_UNCHAINED = 2,
+        UNLOCKABLE_FREEPLAY = 3
     }
 }

@@ -232,7 +232,7 @@ namespace MeteorMadness
             // names are added.
             DirectoryInfo trackDirectory = new DirectoryInfo(
                               string.Format("{0}/{1}/snd/bgm/Level/",
-                              System.Windows.Forms.Application.StartupPath,
+                              AppContext.BaseDirectory,
                               soundContent.RootDirectory));
             
             int trackCount = trackDirectory.GetFiles().Count();
@@ -241,7 +241,7 @@ namespace MeteorMadness
             for (int i = 0; i < trackCount; i++)
             {
                 string fileName = string.Format("{0}/{1}/snd/bgm/Level/level{2}.xnb",
-                              System.Windows.Forms.Application.StartupPath,
+                              AppContext.BaseDirectory,
                               soundContent.RootDirectory,
                               i);
 
@@ -570,7 +570,7 @@ namespace MeteorMadness
             playerTwoStarfield = new Starfield(commonContent);
 
             NetOutgoingMessage omsg = GameServer.Server.CreateMessage();
-            omsg.Write((byte)NetDataFormat.Init);
+            omsg.Write((byte)NetDataFormat.StartRaceSignal);
             omsg.Write(levelData.CellIDList.Count);
             // Wire format: a byte tag, then the cell count, then an int ID and an int density for
             // each cell, in CellIDList order.
@@ -758,7 +758,7 @@ namespace MeteorMadness
             playerTwoStarfield = new Starfield(commonContent);
 
             NetOutgoingMessage omsg = GameClient.Client.CreateMessage();
-            omsg.Write((byte)NetDataFormat.Init);
+            omsg.Write((byte)NetDataFormat.StartRaceSignal);
             GameClient.Client.SendMessage(omsg, NetDeliveryMethod.Unreliable);
 
             musicTrackInstance.Play();

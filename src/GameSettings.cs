@@ -7,7 +7,6 @@ using Microsoft.Xna.Framework.Input;
 using System.Xml;
 using System.IO;
 using Microsoft.Xna.Framework.Content;
-using System.Windows.Forms;
 using Microsoft.Xna.Framework.Media;
 
 namespace MeteorMadness
@@ -204,7 +203,7 @@ namespace MeteorMadness
         /// </summary>
         public static void LoadSettings()
         {
-            string cellPath = Application.StartupPath + "/settings.xml";
+            string cellPath = AppContext.BaseDirectory + "/settings.xml";
 
             if (!File.Exists(cellPath))
             {
@@ -307,7 +306,7 @@ namespace MeteorMadness
         /// </summary>
         public static void SaveSettings()
         {
-            string cellPath = Application.StartupPath + "/settings.xml";
+            string cellPath = AppContext.BaseDirectory + "/settings.xml";
             XmlWriterSettings xmlSettings = new XmlWriterSettings();
             xmlSettings.Indent = true;
             xmlSettings.IndentChars = "\t";

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.IO;
-using System.Windows.Forms;
 
 namespace MeteorMadness
 {
@@ -121,7 +120,7 @@ namespace MeteorMadness
 
         public static void LoadStats()
         {
-            String filePath = Application.StartupPath + "/data.dat";
+            String filePath = AppContext.BaseDirectory + "/data.dat";
             // A missing file is created from the current in-memory defaults instead of being read.
             if (!File.Exists(filePath))
             {
@@ -155,7 +154,7 @@ namespace MeteorMadness
 
         public static void SaveStats()
         {
-            String filePath = Application.StartupPath + "/data.dat";
+            String filePath = AppContext.BaseDirectory + "/data.dat";
             FileStream fileStream = File.Create(filePath);
             BinaryWriter writer = new BinaryWriter(fileStream);
             writer.Write(powerCount);
@@ -176,7 +175,7 @@ namespace MeteorMadness
 
         public static void LoadLeaderBoard()
         {
-            String filePath = Application.StartupPath + "/high.bin";
+            String filePath = AppContext.BaseDirectory + "/high.bin";
             if (!File.Exists(filePath))
             {
                 SaveLeaderBoard();
@@ -214,7 +213,7 @@ namespace MeteorMadness
 
         public static void SaveLeaderBoard()
         {
-            String filePath = Application.StartupPath + "/high.bin";
+            String filePath = AppContext.BaseDirectory + "/high.bin";
             FileStream fileStream = File.Create(filePath);
             BinaryWriter writer = new BinaryWriter(fileStream);
             writer.Write(leaderBoardEntries.Count);

@@ -120,7 +120,7 @@ namespace MeteorMadness
                 // Only players are pulled, and only within 150 units of the centre.
                 if (entity != this && Microsoft.Xna.Framework.Vector2.Distance(Position, entity.Position) <= pullDistance && entity is Player)
                 {
-                    if (SaveFile.AchievementList[(int)Achievement.A_BLACKHOLE].Acquired == false && hasTriggered == false)
+                    if (SaveFile.AchievementList[(int)Achievements.BLACK_HOLE].Acquired == false && hasTriggered == false)
                     {
                         hasTriggered = true;
                         HoleTriggered(this, null);

@@ -431,7 +431,7 @@ namespace MeteorMadness
                 clientReady = !clientReady;
 
                 NetOutgoingMessage clientReadyMessage = GameClient.Client.CreateMessage();
-                clientReadyMessage.Write((byte)NetDataFormat.ClientReady);
+                clientReadyMessage.Write((byte)NetDataFormat.ReadySignal);
                 clientReadyMessage.Write(clientReady);
                 GameClient.Client.SendMessage(clientReadyMessage, NetDeliveryMethod.ReliableOrdered);
                 if (clientReady == true)

@@ -208,7 +208,7 @@ namespace MeteorMadness
                 // there with no wrap. Unlike stepping backward, this path does not check whether
                 // the other player already holds the mouse.
                 case 0:
-                    if (GameSettings.PlayerOneControl == ControlInput.CONTROL_NONE)
+                    if (GameSettings.PlayerOneControl == ControlInput.CONTROL_GAMEPAD)
                     {
                         GameSettings.PlayerOneControl = ControlInput.CONTROL_KEYBOARD;
                     }
@@ -222,7 +222,7 @@ namespace MeteorMadness
                     }
                     break;
                 case 1:
-                    if (GameSettings.PlayerTwoControl == ControlInput.CONTROL_NONE)
+                    if (GameSettings.PlayerTwoControl == ControlInput.CONTROL_GAMEPAD)
                     {
                         GameSettings.PlayerTwoControl = ControlInput.CONTROL_KEYBOARD;
                     }
@@ -321,7 +321,7 @@ namespace MeteorMadness
                     {
                         GameSettings.PlayerOneControl = ControlInput.CONTROL_GAMEPAD;
                     }
-                    else if (GameSettings.PlayerOneControl == ControlInput.CONTROL_NONE)
+                    else if (GameSettings.PlayerOneControl == ControlInput.CONTROL_GAMEPAD)
                     {
                         if (GameSettings.PlayerTwoControl != ControlInput.CONTROL_MOUSE)
                         {
@@ -344,7 +344,7 @@ namespace MeteorMadness
                     {
                         GameSettings.PlayerTwoControl = ControlInput.CONTROL_GAMEPAD;
                     }
-                    else if (GameSettings.PlayerTwoControl == ControlInput.CONTROL_NONE)
+                    else if (GameSettings.PlayerTwoControl == ControlInput.CONTROL_GAMEPAD)
                     {
                         if (GameSettings.PlayerOneControl != ControlInput.CONTROL_MOUSE)
                         {

@@ -117,12 +117,12 @@ namespace MeteorMadness
 
         public bool TouchedObstacle { get { return touchedObstacle; } }
 
-        public Player(Vector2 inputPosition, ContentManager contentManager, ContentManager soundContentManager, int ID, Color color)
+        public Player(Vector2 inputPosition, ContentManager contentManager, ContentManager soundContentManager, PlayerIndex ID, Color color)
             : base(inputPosition, new Vector2(64, 64))
         {
             Layer = RenderLayer.LAYER_MID;
 
-            playerID = ID;
+            playerID = (int)ID;
 
             HBox.ChangeType(CollisionType.COL_GIVEDMG);
 
@@ -138,7 +138,7 @@ namespace MeteorMadness
                 {
                     isCometSkin = GameSettings.PlayerOneComet;
                 }
-                else if (ID == 1)
+                else if (ID == PlayerIndex.Two)
                 {
                     isCometSkin = GameSettings.PlayerTwoComet;
                 }
@@ -493,7 +493,7 @@ namespace MeteorMadness
                 // use.
                 if (playerID == 0 || GameSettings.isNetworkGame)
                 {
-                    if (GameSettings.PlayerOneControl == ControlDevice.GAMEPAD)
+                    if (GameSettings.PlayerOneControl == ControlInput.CONTROL_GAMEPAD)
                     {
                         GamePadState tempState = GamePad.GetState(PlayerIndex.One);
 
@@ -505,7 +505,7 @@ namespace MeteorMadness
                 }
                 else if (playerID == 1)
                 {
-                    if (GameSettings.PlayerTwoControl == ControlDevice.GAMEPAD)
+                    if (GameSettings.PlayerTwoControl == ControlInput.CONTROL_GAMEPAD)
                     {
                         GamePadState tempState = GamePad.GetState(PlayerIndex.Two);
 
@@ -988,7 +988,7 @@ namespace MeteorMadness
 
                     if (playerID == 0)
                     {
-                        if (GameSettings.PlayerOneControl == ControlDevice.GAMEPAD)
+                        if (GameSettings.PlayerOneControl == ControlInput.CONTROL_GAMEPAD)
                         {
                             GamePadState tempState = GamePad.GetState(PlayerIndex.One);
 
@@ -1000,7 +1000,7 @@ namespace MeteorMadness
                     }
                     else if (playerID == 1)
                     {
-                        if (GameSettings.PlayerTwoControl == ControlDevice.GAMEPAD)
+                        if (GameSettings.PlayerTwoControl == ControlInput.CONTROL_GAMEPAD)
                         {
                             GamePadState tempState = GamePad.GetState(PlayerIndex.Two);
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.IO;
-using System.Windows.Forms;
 
 namespace MeteorMadness
 {
@@ -125,7 +124,7 @@ namespace MeteorMadness
         {
             // The save lives next to the executable, so it is shared by every user of that
             // install.
-            string loadPath = Application.StartupPath + "/save.sav";
+            string loadPath = AppContext.BaseDirectory + "/save.sav";
 
             // A missing file is replaced at once by a save of the current, default-false state.
             if (!File.Exists(loadPath))
@@ -188,7 +187,7 @@ namespace MeteorMadness
         {
             // File.Create truncates any existing save, so a failure partway through leaves a
             // partial file.
-            FileStream targetFile = File.Create(Application.StartupPath + "/save.sav");
+            FileStream targetFile = File.Create(AppContext.BaseDirectory + "/save.sav");
             BinaryWriter targetWriter = new BinaryWriter(targetFile);
 
             // With 13 achievements the layout is 52 padding bytes, then 13 × 5 bytes of

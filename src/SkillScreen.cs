@@ -108,7 +108,7 @@ namespace MeteorMadness
             if (selectNextTimer > new TimeSpan())
                 selectNextTimer = selectNextTimer.Subtract(gameTime.ElapsedGameTime);
 
-            if (GameSettings.PlayerOneControl == ControlSchemes.SCHEME_CONTROLLER)
+            if (GameSettings.PlayerOneControl == ControlInput.CONTROL_GAMEPAD)
             {
                 if (playerOneController.LStickLeftHeld() || playerOneController.DLeftHeld())
                 {
