@@ -1999,7 +1999,7 @@ namespace MeteorMadness
                     bool playerBoost = false;
                     bool playerUseSkill = false;
 
-                    float playerMousePosition = playerOne.Position.X;
+                    float playerMousePosition = playerTwo.Position.X;
                     float playerMouseThreshold = 8;
 
                     if (currentMouseState.X > playerMousePosition + playerMouseThreshold)

@@ -145,6 +145,7 @@ namespace MeteorMadness
         /// </summary>
         public LevelData(List<KeyValuePair<int,CellDensity>> cellLayout, ContentManager contentManager, ContentManager soundContentManager)
         {
+             Entity.HighestUniqueEntityID = 0;
              cellList = new List<Cell>();
              entityList = new List<Entity>();
 

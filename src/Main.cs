@@ -210,7 +210,7 @@ namespace MeteorMadness
 
         private void mainMenu_SelectPractice(object sender, EventArgs e)
         {
-            skillScreen = new SkillScreen(this,Content, spriteBatch, menuFont, GameSettings.ShowTutorials);
+            skillScreen = new SkillScreen(this,Content, spriteBatch, menuFont, true);
             skillScreen.Select += new SkillScreen.ScreenFinishedHandler(skillScreen_Select);
             skillScreen.Exit += new SkillScreen.ScreenExitHandler(skillScreen_Exit);
             Components.Remove(mainMenu);

@@ -145,7 +145,7 @@ namespace MeteorMadness
             // The stat strings are built once here, so the overlay shows the values as they stood
             // when the menu was created.
             statDisplayStrings.Add(string.Format("Power Count: {0}", GameStatistics.PowerCount));
-            statDisplayStrings.Add(string.Format("Power Time: {0}:{1}", GameStatistics.PowerTime.Hours, GameStatistics.PowerTime.Minutes));
+            statDisplayStrings.Add(string.Format("Power Time: {0}:{1}", currentTimeSpan.Hours, currentTimeSpan.Minutes));
             statDisplayStrings.Add(string.Format("Practice Matches: {0}", GameStatistics.PracticeMatches));
             statDisplayStrings.Add(string.Format("Arcade Wins: {0}", GameStatistics.ArcadeWins));
             statDisplayStrings.Add(string.Format("Arcade Losses: {0}", GameStatistics.ArcadeLosses));
@@ -204,9 +204,9 @@ namespace MeteorMadness
         {
             switch(menuSelection)
             {
-                // Stepping forward runs NONE, then KEYBOARD, then MOUSE, then GAMEPAD and stops
-                // there with no wrap. Unlike stepping backward, this path does not check whether
-                // the other player already holds the mouse.
+                // Stepping forward runs GAMEPAD, then KEYBOARD, then MOUSE, then back to GAMEPAD.
+                // Unlike stepping backward, this path does not check whether the other player
+                // already holds the mouse.
                 case 0:
                     if (GameSettings.PlayerOneControl == ControlInput.CONTROL_GAMEPAD)
                     {
@@ -310,9 +310,9 @@ namespace MeteorMadness
             switch (menuSelection)
             { 
                 case 0:
-                    // Stepping backward runs MOUSE, then KEYBOARD, then GAMEPAD and stays at
-                    // GAMEPAD. From NONE it goes to MOUSE unless player two already has the mouse,
-                    // in which case it falls to KEYBOARD.
+                    // Stepping backward runs MOUSE, then KEYBOARD, then GAMEPAD. From GAMEPAD it
+                    // goes to MOUSE unless player two already has the mouse, in which case it
+                    // falls to KEYBOARD.
                     if (GameSettings.PlayerOneControl == ControlInput.CONTROL_MOUSE)
                     {
                         GameSettings.PlayerOneControl = ControlInput.CONTROL_KEYBOARD;
@@ -334,8 +334,8 @@ namespace MeteorMadness
                     }
                     break;
                 case 1:
-                    // Mirror of the player one case: from NONE the mouse is taken only when player
-                    // one is not using it.
+                    // Mirror of the player one case: from GAMEPAD the mouse is taken only when
+                    // player one is not using it.
                     if (GameSettings.PlayerTwoControl == ControlInput.CONTROL_MOUSE)
                     {
                         GameSettings.PlayerTwoControl = ControlInput.CONTROL_KEYBOARD;
@@ -630,7 +630,6 @@ namespace MeteorMadness
                     barColor);
             }
 
-            // CONTROL_NONE matches no case, so no device label is drawn for it.
             switch(GameSettings.PlayerOneControl)
             {
                 case ControlInput.CONTROL_GAMEPAD:
@@ -736,8 +735,8 @@ namespace MeteorMadness
             if (showingControls)
             {
                 // The diagram follows menuSelection, which cannot change while the overlay is
-                // open, so it shows the device of the player whose row opened it. A player set to
-                // NONE gets no diagram, but Escape or B still closes the overlay.
+                // open, so it shows the device of the player whose row opened it. Escape or B
+                // closes the overlay.
                 switch (menuSelection)
                 {
                     case 0:

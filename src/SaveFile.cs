@@ -257,9 +257,9 @@ namespace MeteorMadness
             // file.
             if (GameSettings.Mode == GameMode.GAME_AUTO) { return; }
 
-            // The test is strictly below Count - 1, so the last achievement, index 12, is never
-            // set through this method. Negative IDs pass the test and throw on the list access.
-            if (achievementID < (achievementList.Count - 1))
+            // Every index of the list passes, the last one included. Negative IDs pass the test
+            // and throw on the list access.
+            if (achievementID < achievementList.Count)
             {
                 achievementList[achievementID].SetAchievement(gameReference);
                 // The debug button unlocks once the acquired count reaches Count - 1, which is 12
