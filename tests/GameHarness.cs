@@ -64,6 +64,29 @@ namespace MeteorMadness.Tests
             if (down) keys.Add(key); else keys.Remove(key);
         }
 
+        /// <summary>
+        /// Walks the main menu as a player would: for each name, Down until it is selected, then
+        /// Enter.
+        /// </summary>
+        public void Choose(params string[] names)
+        {
+            foreach (string name in names)
+            {
+                for (int i = 0; i < 8 && MenuSelection() != name; i++)
+                    Press(Keys.Down);
+                Assert.Equal(name, MenuSelection());
+                Press(Keys.Enter);
+            }
+        }
+
+        public string MenuSelection()
+        {
+            MainMenu menu = Screen<MainMenu>();
+            List<MenuItem> items = Field<List<MenuItem>>(menu, "menuItems");
+            int selected = Field<int>(menu, "selectedItem");
+            return selected >= 0 ? items[selected].Name : null;
+        }
+
         public T Screen<T>() where T : class
         {
             return Game.Components.OfType<T>().FirstOrDefault();
