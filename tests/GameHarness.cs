@@ -38,12 +38,31 @@ namespace MeteorMadness.Tests
                 Game.RunOneFrame();
         }
 
-        /// <summary>Runs frames until the condition holds; fails after the given count.</summary>
+        /// <summary>
+        /// Runs frames until the condition holds; fails after the given count. Drawing is
+        /// skipped in these runs, which are long races, to keep them quick under software GL.
+        /// </summary>
         public void RunUntil(Func<bool> condition, int maxFrames)
         {
             for (int i = 0; i < maxFrames && !condition(); i++)
+            {
+                Game.SuppressDraw();
                 Game.RunOneFrame();
+            }
             Assert.True(condition(), "condition not reached in " + maxFrames + " frames");
+        }
+
+        /// <summary>
+        /// Runs frames until the given game time has passed, so the game's own timers expire.
+        /// </summary>
+        public void Wait(TimeSpan time)
+        {
+            TimeSpan end = Field<GameTime>(Game, "gameTime").TotalGameTime + time;
+            while (Field<GameTime>(Game, "gameTime").TotalGameTime < end)
+            {
+                Game.SuppressDraw();
+                Game.RunOneFrame();
+            }
         }
 
         /// <summary>

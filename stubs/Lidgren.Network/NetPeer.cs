@@ -1,74 +1,168 @@
-// SKELETON (to be replaced by the working stand-in)
+// A small stand-in for Lidgren.Network, written for this game from its callers. It has only the
+// members the game uses and runs over plain UDP.
 using System;
-using System.Collections.Generic;
+using System.Collections.Concurrent;
 using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
 
 namespace Lidgren.Network
 {
-    public enum NetIncomingMessageType { StatusChanged, Data, DiscoveryRequest, DiscoveryResponse }
-    public enum NetConnectionStatus { Connected, Disconnecting, Disconnected }
-    public enum NetDeliveryMethod { Unreliable, ReliableOrdered }
+    /// <summary>
+    /// What a datagram is for. It follows the app identifier at the start of every datagram.
+    /// </summary>
+    internal enum PacketKind : byte
+    {
+        Connect,
+        Accept,
+        Disconnect,
+        Data,
+        DiscoveryRequest,
+        DiscoveryResponse
+    }
 
-    public class NetPeerConfiguration
+    /// <summary>
+    /// One UDP socket. A background thread receives while the game is busy elsewhere and queues
+    /// what arrives for ReadMessage.
+    /// </summary>
+    public abstract class NetPeer
     {
-        public NetPeerConfiguration(string appId) { }
-        public void EnableMessageType(NetIncomingMessageType type) { }
-        public int Port { get; set; }
-        public bool AutoExpandMTU { get; set; }
-        public int MaximumConnections { get; set; }
-    }
-    public class NetConnection
-    {
-        public void Approve() { }
-        public void Disconnect(string reason) { }
-        public IPEndPoint RemoteEndPoint { get { return null; } }
-    }
-    public class NetIncomingMessage
-    {
-        public NetIncomingMessageType MessageType { get { return 0; } }
-        public IPEndPoint SenderEndPoint { get { return null; } }
-        public NetConnection SenderConnection { get { return null; } }
-        public byte ReadByte() { throw new NotImplementedException(); }
-        public bool ReadBoolean() { throw new NotImplementedException(); }
-        public uint ReadUInt32() { throw new NotImplementedException(); }
-        public int ReadInt32() { throw new NotImplementedException(); }
-        public float ReadFloat() { throw new NotImplementedException(); }
-    }
-    public class NetOutgoingMessage
-    {
-        public void Write(byte v) { }
-        public void Write(bool v) { }
-        public void Write(int v) { }
-        public void Write(uint v) { }
-        public void Write(float v) { }
-    }
-    public class NetPeer
-    {
-        public NetPeer(NetPeerConfiguration config) { }
-        public void Start() { }
-        public void Shutdown(string reason) { }
-        public NetOutgoingMessage CreateMessage() { return new NetOutgoingMessage(); }
-        public NetIncomingMessage ReadMessage() { return null; }
-    }
-    public class NetServer : NetPeer
-    {
-        public NetServer(NetPeerConfiguration config) : base(config) { }
-        public void SendMessage(NetOutgoingMessage msg, NetConnection to, NetDeliveryMethod method) { }
-        public List<NetConnection> Connections { get { return new List<NetConnection>(); } }
-        public int ConnectionsCount { get { return 0; } }
-        public void SendDiscoveryResponse(NetOutgoingMessage msg, IPEndPoint to) { }
-    }
-    public class NetClient : NetPeer
-    {
-        public NetClient(NetPeerConfiguration config) : base(config) { }
-        public void SendMessage(NetOutgoingMessage msg, NetDeliveryMethod method) { }
-        public void DiscoverLocalPeers(int port) { }
-        public void Connect(IPEndPoint ep) { }
-        public void Disconnect(string reason) { }
-        public NetConnectionStatus ConnectionStatus { get { return NetConnectionStatus.Disconnected; } }
-    }
-    public static class NetUtility
-    {
-        public static IPAddress GetMyAddress(out IPAddress mask) { mask = null; return IPAddress.Loopback; }
+        protected NetPeerConfiguration configuration;
+        // Length byte and app identifier; datagrams that do not start with it are dropped.
+        private byte[] header;
+        private volatile Socket socket;
+        private ConcurrentQueue<NetIncomingMessage> received = new ConcurrentQueue<NetIncomingMessage>();
+
+        protected NetPeer(NetPeerConfiguration config)
+        {
+            configuration = config;
+            byte[] appIdentifier = Encoding.UTF8.GetBytes(config.AppIdentifier);
+            header = new byte[appIdentifier.Length + 1];
+            header[0] = (byte)appIdentifier.Length;
+            appIdentifier.CopyTo(header, 1);
+        }
+
+        /// <summary>
+        /// The port the socket binds; 0 picks a free one.
+        /// </summary>
+        protected abstract int LocalPort { get; }
+
+        public void Start()
+        {
+            Socket newSocket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
+            newSocket.EnableBroadcast = true;
+            newSocket.Bind(new IPEndPoint(IPAddress.Any, LocalPort));
+            socket = newSocket;
+
+            Thread receiveThread = new Thread(() => ReceiveLoop(newSocket));
+            receiveThread.IsBackground = true;
+            receiveThread.Start();
+        }
+
+        /// <summary>
+        /// Tells the other side goodbye and closes the socket, so its port is free again at once.
+        /// Calling it again does nothing.
+        /// </summary>
+        public void Shutdown(string reason)
+        {
+            if (socket == null)
+            {
+                return;
+            }
+
+            SayGoodbye(reason);
+            Socket closing = socket;
+            socket = null;
+            closing.Close();
+        }
+
+        public NetOutgoingMessage CreateMessage()
+        {
+            return new NetOutgoingMessage();
+        }
+
+        /// <summary>
+        /// Returns the oldest waiting message, or null when nothing waits.
+        /// </summary>
+        public NetIncomingMessage ReadMessage()
+        {
+            NetIncomingMessage message;
+            return received.TryDequeue(out message) ? message : null;
+        }
+
+        /// <summary>
+        /// Sends the disconnect notices for Shutdown.
+        /// </summary>
+        protected abstract void SayGoodbye(string reason);
+
+        /// <summary>
+        /// Handles one datagram from this app, on the receive thread.
+        /// </summary>
+        internal abstract void Receive(PacketKind kind, IPEndPoint sender, byte[] payload);
+
+        /// <summary>
+        /// Sends one datagram; does nothing once the peer is shut down.
+        /// </summary>
+        internal void Send(PacketKind kind, byte[] payload, IPEndPoint recipient)
+        {
+            Socket current = socket;
+
+            if (current == null)
+            {
+                return;
+            }
+
+            byte[] packet = new byte[header.Length + 1 + payload.Length];
+            header.CopyTo(packet, 0);
+            packet[header.Length] = (byte)kind;
+            payload.CopyTo(packet, header.Length + 1);
+            current.SendTo(packet, recipient);
+        }
+
+        /// <summary>
+        /// Queues a message for ReadMessage if its type is enabled.
+        /// </summary>
+        internal void Enqueue(NetIncomingMessageType type, IPEndPoint sender, NetConnection connection, byte[] payload)
+        {
+            if (configuration.IsMessageTypeEnabled(type))
+            {
+                received.Enqueue(new NetIncomingMessage(type, sender, connection, payload));
+            }
+        }
+
+        internal void EnqueueStatus(NetConnectionStatus status, IPEndPoint sender, NetConnection connection)
+        {
+            Enqueue(NetIncomingMessageType.StatusChanged, sender, connection, new byte[] { (byte)status });
+        }
+
+        private void ReceiveLoop(Socket listening)
+        {
+            byte[] buffer = new byte[65536];
+
+            // Runs until Shutdown closes this socket.
+            while (socket == listening)
+            {
+                try
+                {
+                    EndPoint sender = new IPEndPoint(IPAddress.Any, 0);
+                    int length = listening.ReceiveFrom(buffer, ref sender);
+
+                    if (length > header.Length && buffer.AsSpan(0, header.Length).SequenceEqual(header))
+                    {
+                        byte[] payload = buffer.AsSpan(header.Length + 1, length - header.Length - 1).ToArray();
+                        Receive((PacketKind)buffer[header.Length], (IPEndPoint)sender, payload);
+                    }
+                }
+                catch (SocketException)
+                {
+                    // Closing the socket ends the wait this way; Windows also reports an earlier
+                    // send to a peer that has gone, which is not a reason to stop.
+                }
+                catch (ObjectDisposedException)
+                {
+                }
+            }
+        }
     }
 }
