@@ -111,6 +111,17 @@ namespace MeteorMadness.Tests
             return Game.Components.OfType<T>().FirstOrDefault();
         }
 
+        /// <summary>Clears every achievement, unlock and queued message, and saves that.</summary>
+        public static void ResetSave()
+        {
+            foreach (GameAchievement achievement in SaveFile.AchievementList)
+                achievement.Acquired = false;
+            foreach (string unlock in new[] { "autoModeUnlocked", "debugButtonUnlocked", "unchainedModeUnlocked", "hardModeUnlocked", "cometSkinUnlocked" })
+                typeof(SaveFile).GetField(unlock, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+            Messages.MessageIndeces.Clear();
+            SaveFile.SaveData();
+        }
+
         public static T Field<T>(object target, string name)
         {
             Type type = target as Type ?? target.GetType();

@@ -126,7 +126,9 @@ namespace MeteorMadness.Tests
                 harness.RunUntil(() => GameHarness.Field<bool>(game, "finished"), 20000);
                 harness.Hold(Keys.Up, false);
                 Assert.Equal("PLAYER1", GameHarness.Field<object>(game, "winningPlayer").ToString());
+                // The meteors drilled on the way scored; the bonuses come with the next level.
                 ulong score = GameSettings.ArcadeScore;
+                Assert.True(score > 0);
                 harness.Wait(TimeSpan.FromSeconds(1.1));
                 harness.Press(Keys.Enter);
                 Assert.Equal(2U, GameSettings.Skill);
