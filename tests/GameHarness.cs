@@ -57,12 +57,22 @@ namespace MeteorMadness.Tests
         /// </summary>
         public void Wait(TimeSpan time)
         {
-            TimeSpan end = Field<GameTime>(Game, "gameTime").TotalGameTime + time;
-            while (Field<GameTime>(Game, "gameTime").TotalGameTime < end)
+            RunUntil(() => false, time, false);
+        }
+
+        /// <summary>
+        /// Runs frames until the condition holds or the given game time has passed.
+        /// </summary>
+        public void RunUntil(Func<bool> condition, TimeSpan limit, bool mustHold = true)
+        {
+            TimeSpan end = Field<GameTime>(Game, "gameTime").TotalGameTime + limit;
+            while (!condition() && Field<GameTime>(Game, "gameTime").TotalGameTime < end)
             {
                 Game.SuppressDraw();
                 Game.RunOneFrame();
             }
+            if (mustHold)
+                Assert.True(condition(), "condition not reached in " + limit);
         }
 
         /// <summary>

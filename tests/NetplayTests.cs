@@ -1,0 +1,78 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Lidgren.Network;
+using Microsoft.Xna.Framework.Input;
+using Xunit;
+
+namespace MeteorMadness.Tests
+{
+    /// <summary>
+    /// The game runs as the guest. The test plays the host through GameServer, pumping it between
+    /// the guest's frames as the host's lobby does.
+    /// </summary>
+    public class NetplayTests
+    {
+        private static void RunWithHost(GameHarness harness, Action pumpHost, Func<bool> condition)
+        {
+            harness.RunUntil(() => { pumpHost(); return condition(); }, TimeSpan.FromSeconds(5));
+        }
+
+        [Fact]
+        public void GuestFindsTheHostJoinsReadiesAndRacesItsLevelUntilTheHostDrops()
+        {
+            using (GameHarness harness = new GameHarness())
+            {
+                GameSettings.PlayerOneControl = ControlInput.CONTROL_KEYBOARD;
+                Messages.MessageIndeces.Clear();
+                harness.Choose("2 Player Vs.", "Netplay");
+                NetLobby lobby = harness.Screen<NetLobby>();
+                GameServer.Initialize();
+                try
+                {
+                    RunWithHost(harness, GameServer.UpdateWaitForClient,
+                        () => GameHarness.Field<List<NetGameInfo>>(lobby, "waitingGames").Count > 0);
+                    harness.Press(Keys.Enter);
+                    RunWithHost(harness, GameServer.UpdateWaitForClient,
+                        () => GameServer.HasOpponentConnected && GameHarness.Field<LobbyMenuMode>(lobby, "menuMode") == LobbyMenuMode.Wait);
+
+                    harness.Press(Keys.Enter);
+                    RunWithHost(harness, GameServer.UpdateWaitToStart, () => GameServer.IsOpponentReady);
+
+                    // The host's start: the skill, then the cell layout as the host's race sends it.
+                    GameSettings.Skill = 3;
+                    GameServer.StartGame();
+                    NetOutgoingMessage layout = GameServer.Server.CreateMessage();
+                    layout.Write((byte)NetDataFormat.StartRaceSignal);
+                    layout.Write(3);
+                    foreach (int[] cell in new[] { new[] { 0, 0 }, new[] { 2, 0 }, new[] { 0, 1 } })
+                    {
+                        layout.Write(cell[0]);
+                        layout.Write(cell[1]);
+                    }
+                    GameServer.Server.SendMessage(layout, GameServer.Server.Connections[0], NetDeliveryMethod.ReliableOrdered);
+                    Entity.HighestUniqueEntityID = 500;
+
+                    harness.RunUntil(() => harness.Screen<GameMain>() != null, 2000);
+                    LevelData level = GameHarness.Field<LevelData>(harness.Screen<GameMain>(), "levelData");
+                    Assert.Equal(3U, GameSettings.Skill);
+                    Assert.Equal(-1800, level.FinishLine);
+                    // Entity ids start again from zero, as on the host.
+                    Assert.Equal(0, level.CellList.SelectMany(cell => cell.EntityList).Min(entity => entity.UniqueID));
+
+                    NetIncomingMessage answer = null;
+                    RunWithHost(harness, () => answer = answer ?? GameServer.Server.ReadMessage(),
+                        () => answer != null && answer.MessageType == NetIncomingMessageType.Data);
+                    Assert.Equal(NetDataFormat.StartRaceSignal, (NetDataFormat)answer.ReadByte());
+                }
+                finally
+                {
+                    GameServer.Shutdown();
+                }
+
+                harness.RunUntil(() => harness.Screen<MainMenu>() != null, 2000);
+                Assert.Equal(Messages.MessageList[6], GameHarness.Field<string>(harness.Screen<MainMenu>(), "currentMessage"));
+            }
+        }
+    }
+}
