@@ -53,7 +53,7 @@ namespace MeteorMadness.Tests
                     GameServer.Server.SendMessage(layout, GameServer.Server.Connections[0], NetDeliveryMethod.ReliableOrdered);
                     Entity.HighestUniqueEntityID = 500;
 
-                    harness.RunUntil(() => harness.Screen<GameMain>() != null, 2000);
+                    harness.RunUntil(() => harness.Screen<GameMain>() != null, TimeSpan.FromSeconds(5));
                     LevelData level = GameHarness.Field<LevelData>(harness.Screen<GameMain>(), "levelData");
                     Assert.Equal(3U, GameSettings.Skill);
                     Assert.Equal(-1800, level.FinishLine);
@@ -70,7 +70,7 @@ namespace MeteorMadness.Tests
                     GameServer.Shutdown();
                 }
 
-                harness.RunUntil(() => harness.Screen<MainMenu>() != null, 2000);
+                harness.RunUntil(() => harness.Screen<MainMenu>() != null, TimeSpan.FromSeconds(5));
                 Assert.Equal(Messages.MessageList[6], GameHarness.Field<string>(harness.Screen<MainMenu>(), "currentMessage"));
             }
         }
