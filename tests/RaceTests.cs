@@ -99,10 +99,10 @@ namespace MeteorMadness.Tests
                 harness.Hold(Keys.Down, false);
 
                 // The icons start near 100 (the bottom of the bar) and fall as the ships climb.
-                harness.Frames(150);
+                harness.RunUntil(() => ship.Position.Y < -600, 5000);
                 int p1 = GameHarness.Field<int>(game, "p1Percentage");
                 Assert.InRange(p1, 1, 99);
-                harness.Frames(60);
+                harness.RunUntil(() => ship.Position.Y < -1800, 5000);
                 Assert.True(GameHarness.Field<int>(game, "p1Percentage") < p1);
             }
         }
