@@ -41,8 +41,7 @@ namespace MeteorMadness
             configuration.EnableMessageType(NetIncomingMessageType.DiscoveryRequest);
             configuration.EnableMessageType(NetIncomingMessageType.DiscoveryResponse);
             configuration.AutoExpandMTU = true;
-            // The client binds the same port that hosts listen on and that discovery targets. This
-            // means only one game instance per machine can run the client.
+            // The port hosts listen on and that discovery and direct connects target.
             configuration.Port = 14242;
             client = new NetClient(configuration);
 

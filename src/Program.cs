@@ -9,7 +9,6 @@ namespace MeteorMadness
         /// Cell.cs and LevelData.cs read Content/ by relative path, so the program's folder is
         /// made the working directory before the game starts.
         /// </summary>
-        [STAThread]
         static void Main(string[] args)
         {
             Directory.SetCurrentDirectory(AppContext.BaseDirectory);
