@@ -108,7 +108,7 @@ namespace MeteorMadness.Tests
         }
 
         [Fact]
-        public void ArcadeShowsTheTutorialAndAWinMovesToTheNextLevelWithBonuses()
+        public void ArcadeShowsTheTutorialMovesOnAfterAWinAndEndsTheRunAfterALoss()
         {
             using (GameHarness harness = new GameHarness())
             {
@@ -133,6 +133,20 @@ namespace MeteorMadness.Tests
                 harness.Press(Keys.Enter);
                 Assert.Equal(2U, GameSettings.Skill);
                 Assert.True(GameSettings.ArcadeScore > score);
+
+                // Idle, the CPU wins: Space spends a replay token on the same level, then Enter
+                // after the next loss ends the run.
+                harness.RunUntil(() => GameHarness.Field<bool>(game, "finished"), 20000);
+                Assert.Equal("PLAYER2", GameHarness.Field<object>(game, "winningPlayer").ToString());
+                harness.Wait(TimeSpan.FromSeconds(1.1));
+                harness.Press(Keys.Space);
+                Assert.Equal(2, GameHarness.Field<int>(game, "replayTokens"));
+                Assert.Equal(2U, GameSettings.Skill);
+                harness.RunUntil(() => GameHarness.Field<bool>(game, "finished"), 20000);
+                harness.Wait(TimeSpan.FromSeconds(1.1));
+                harness.Press(Keys.Enter);
+                Assert.Null(harness.Screen<GameMain>());
+                Assert.True(harness.Screen<HighScoreScreen>() != null || harness.Screen<MainMenu>() != null);
             }
         }
     }
