@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using Microsoft.Xna.Framework.Input;
 using Xunit;
 
 namespace MeteorMadness.Tests
@@ -12,14 +11,9 @@ namespace MeteorMadness.Tests
         [Fact]
         public void CpuShipFinishesAPracticeRaceAtSkillOne()
         {
-            using (GameHarness harness = new GameHarness())
+            // Player one is left idle.
+            using (GameHarness harness = RaceTests.StartRace("Single", "Practice", 1))
             {
-                // Keyboard, so the race does not wait for a game pad; player one is left idle.
-                GameSettings.PlayerOneControl = ControlInput.CONTROL_KEYBOARD;
-                GameSettings.Skill = 1;
-
-                harness.Choose("Single", "Practice");
-                harness.Press(Keys.Enter);
                 GameMain game = harness.Screen<GameMain>();
                 Assert.Equal(GameMode.GAME_PRACTICE, GameSettings.Mode);
                 Player cpu = GameHarness.Field<Player>(game, "playerTwo");
@@ -37,12 +31,8 @@ namespace MeteorMadness.Tests
         {
             GameSettings.Mode = GameMode.GAME_ARCADE;
             SaveFile.SetUnlock(0);
-            using (GameHarness harness = new GameHarness())
+            using (GameHarness harness = RaceTests.StartRace("Single", "Autoplay", 1))
             {
-                GameSettings.PlayerOneControl = ControlInput.CONTROL_KEYBOARD;
-                GameSettings.Skill = 1;
-                harness.Choose("Single", "Autoplay");
-                harness.Press(Keys.Enter);
                 GameMain game = harness.Screen<GameMain>();
                 Assert.Equal(GameMode.GAME_AUTO, GameSettings.Mode);
                 LevelData level = GameHarness.Field<LevelData>(game, "levelData");

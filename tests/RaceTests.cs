@@ -7,7 +7,10 @@ namespace MeteorMadness.Tests
 {
     public class RaceTests
     {
-        private static GameHarness StartRace(string mode, string entry, uint skill)
+        /// <summary>
+        /// Starts a race from the main menu with tutorials off and both players on the keyboard.
+        /// </summary>
+        internal static GameHarness StartRace(string mode, string entry, uint skill)
         {
             GameHarness harness = new GameHarness();
             GameSettings.ShowTutorials = false;
