@@ -94,15 +94,15 @@ namespace MeteorMadness
         DirectConnect = 3
     }
 
-    /// <summary>
-    /// If these travel between peers as integers, both sides need the same numbering. Add new kinds
-    /// with a fresh value rather than renumbering.
-    /// </summary>
     public enum MessageIndex
     {
         MESSAGE_DISCONNECT = 6
     }
 
+    /// <summary>
+    /// If these travel between peers as integers, both sides need the same numbering. Add new kinds
+    /// with a fresh value rather than renumbering.
+    /// </summary>
     public enum NetDataFormat
     {
         PlayerData = 0,
