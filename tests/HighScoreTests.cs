@@ -9,12 +9,6 @@ namespace MeteorMadness.Tests
 {
     public class HighScoreTests
     {
-        private static bool HighScoreScreenOpen(GameHarness harness)
-        {
-            // HighScoreScreen is internal to the game, so it is found by its name.
-            return harness.Game.Components.Any(c => c.GetType().Name == "HighScoreScreen");
-        }
-
         [Fact]
         public void ANameTypedAfterAQualifyingArcadeRunIsSavedInScoreOrder()
         {
@@ -39,7 +33,7 @@ namespace MeteorMadness.Tests
                 typeof(Main).GetMethod("gameMain_Exit", BindingFlags.Instance | BindingFlags.NonPublic)
                     .Invoke(harness.Game, new object[] { gameMain, true });
                 harness.Frames(1);
-                Assert.True(HighScoreScreenOpen(harness));
+                Assert.NotNull(harness.Screen<HighScoreScreen>());
 
                 harness.Press(Keys.A);
                 harness.Press(Keys.C);
@@ -47,9 +41,9 @@ namespace MeteorMadness.Tests
                 harness.Press(Keys.D7);
                 harness.Press(Keys.Enter);
                 // The table is shown now; Enter leaves it for the menu.
-                Assert.True(HighScoreScreenOpen(harness));
+                Assert.NotNull(harness.Screen<HighScoreScreen>());
                 harness.Press(Keys.Enter);
-                Assert.False(HighScoreScreenOpen(harness));
+                Assert.Null(harness.Screen<HighScoreScreen>());
                 Assert.Equal("High Scores", harness.MenuSelection());
 
                 GameStatistics.LeaderBoardEntries.Clear();
