@@ -1,6 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Threading;
 using Lidgren.Network;
 using Microsoft.Xna.Framework.Input;
 using Xunit;
@@ -72,6 +76,71 @@ namespace MeteorMadness.Tests
 
                 harness.RunUntil(() => harness.Screen<MainMenu>() != null, TimeSpan.FromSeconds(5));
                 Assert.Equal(Messages.MessageList[6], GameHarness.Field<string>(harness.Screen<MainMenu>(), "currentMessage"));
+            }
+        }
+    
+        /// <summary>
+        /// Checks the condition every 20 ms, as a frame would, until it holds or the time is up.
+        /// </summary>
+        private static void Poll(Func<bool> condition, TimeSpan limit, bool mustHold = true)
+        {
+            DateTime end = DateTime.UtcNow + limit;
+            while (!condition() && DateTime.UtcNow < end)
+                Thread.Sleep(20);
+            if (mustHold)
+                Assert.True(condition(), "condition not reached in " + limit);
+        }
+
+        private static void JoinTheHost()
+        {
+            GameClient.Initialize();
+            GameClient.Client.Connect(new IPEndPoint(IPAddress.Loopback, GameClient.Configuration.Port));
+            Poll(() => { GameServer.UpdateWaitForClient(); return GameServer.HasOpponentConnected; }, TimeSpan.FromSeconds(5));
+        }
+
+        /// <summary>
+        /// Closes a peer's socket without the goodbye that Shutdown sends, as when its process is
+        /// killed.
+        /// </summary>
+        private static void Silence(NetPeer peer)
+        {
+            FieldInfo field = typeof(NetPeer).GetField("socket", BindingFlags.NonPublic | BindingFlags.Instance);
+            Socket socket = (Socket)field.GetValue(peer);
+            field.SetValue(peer, null);
+            socket.Close();
+        }
+
+        [Fact]
+        public void AnIdlePeerStaysConnectedAndOneThatStopsAnsweringIsReportedAsDisconnected()
+        {
+            GameServer.Initialize();
+            try
+            {
+                // A guest waiting in the lobby sends nothing, and stays past the timeout.
+                JoinTheHost();
+                Poll(() => { GameServer.UpdateWaitToStart(); return !GameServer.HasOpponentConnected; }, TimeSpan.FromSeconds(6), false);
+                Assert.True(GameServer.HasOpponentConnected);
+                Assert.Equal(NetConnectionStatus.Connected, GameClient.Client.ConnectionStatus);
+
+                // The guest goes silent: the host's lobby lets it go.
+                Silence(GameClient.Client);
+                Poll(() => { GameServer.UpdateWaitToStart(); return !GameServer.HasOpponentConnected; }, TimeSpan.FromSeconds(8));
+                Assert.Equal(0, GameServer.Server.ConnectionsCount);
+
+                // The host goes silent: the guest is disconnected.
+                JoinTheHost();
+                Silence(GameServer.Server);
+                Poll(() => GameClient.Client.ConnectionStatus == NetConnectionStatus.Disconnected, TimeSpan.FromSeconds(8));
+                NetIncomingMessage message, last = null;
+                while ((message = GameClient.Client.ReadMessage()) != null)
+                    last = message;
+                Assert.Equal(NetConnectionStatus.Disconnected, (NetConnectionStatus)last.ReadByte());
+            }
+            finally
+            {
+                GameServer.Shutdown();
+                GameClient.Shutdown();
+                GameServer.HasOpponentConnected = false;
             }
         }
     }

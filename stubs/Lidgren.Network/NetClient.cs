@@ -19,6 +19,9 @@ namespace Lidgren.Network
         // Set by Connect and cleared when the connection ends.
         private volatile IPEndPoint server;
         private volatile NetConnectionStatus status = NetConnectionStatus.Disconnected;
+        // Environment.TickCount when the client last heard from or sent to the server.
+        private volatile int lastHeard;
+        private volatile int lastSent;
 
         public NetClient(NetPeerConfiguration config) : base(config)
         {
@@ -37,6 +40,7 @@ namespace Lidgren.Network
 
             if (current != null && status == NetConnectionStatus.Connected)
             {
+                lastSent = Environment.TickCount;
                 Send(PacketKind.Data, msg.ToArray(), current);
             }
         }
@@ -84,8 +88,31 @@ namespace Lidgren.Network
             Disconnect(reason);
         }
 
+        internal override void KeepAlive()
+        {
+            IPEndPoint current = server;
+
+            if (current == null || status != NetConnectionStatus.Connected)
+            {
+                return;
+            }
+
+            if (Elapsed(lastHeard, TimeoutAfter))
+            {
+                // Ends as if the server had said goodbye.
+                Receive(PacketKind.Disconnect, current, new byte[0]);
+            }
+            else if (Elapsed(lastSent, KeepAliveAfter))
+            {
+                lastSent = Environment.TickCount;
+                Send(PacketKind.KeepAlive, new byte[0], current);
+            }
+        }
+
         internal override void Receive(PacketKind kind, IPEndPoint sender, byte[] payload)
         {
+            lastHeard = Environment.TickCount;
+
             switch (kind)
             {
                 case PacketKind.DiscoveryResponse:

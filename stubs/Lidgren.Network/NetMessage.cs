@@ -40,6 +40,7 @@ namespace Lidgren.Network
         private NetIncomingMessageType messageType;
         private IPEndPoint senderEndPoint;
         private NetConnection senderConnection;
+        private byte[] payload;
         private BinaryReader reader;
 
         internal NetIncomingMessage(NetIncomingMessageType messageType, IPEndPoint senderEndPoint,
@@ -48,6 +49,7 @@ namespace Lidgren.Network
             this.messageType = messageType;
             this.senderEndPoint = senderEndPoint;
             this.senderConnection = senderConnection;
+            this.payload = payload;
             reader = new BinaryReader(new MemoryStream(payload));
         }
 
@@ -59,6 +61,11 @@ namespace Lidgren.Network
         /// The server's connection to the sender; null on a client and for discovery messages.
         /// </summary>
         public NetConnection SenderConnection { get { return senderConnection; } }
+
+        /// <summary>
+        /// The status a StatusChanged message carries, whether or not it has been read.
+        /// </summary>
+        internal NetConnectionStatus Status { get { return (NetConnectionStatus)payload[0]; } }
 
         public byte ReadByte() { return reader.ReadByte(); }
         public bool ReadBoolean() { return reader.ReadBoolean(); }

@@ -19,7 +19,8 @@ namespace Lidgren.Network
         Disconnect,
         Data,
         DiscoveryRequest,
-        DiscoveryResponse
+        DiscoveryResponse,
+        KeepAlive
     }
 
     /// <summary>
@@ -28,6 +29,11 @@ namespace Lidgren.Network
     /// </summary>
     public abstract class NetPeer
     {
+        // A connection that has sent nothing for KeepAliveAfter milliseconds sends a keep-alive;
+        // one from which nothing has been heard for TimeoutAfter has ended.
+        internal const int KeepAliveAfter = 1000;
+        internal const int TimeoutAfter = 4000;
+
         protected NetPeerConfiguration configuration;
         // Length byte and app identifier; datagrams that do not start with it are dropped.
         private byte[] header;
@@ -52,6 +58,8 @@ namespace Lidgren.Network
         {
             Socket newSocket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
             newSocket.EnableBroadcast = true;
+            // The receive thread wakes at least this often to look after its connections.
+            newSocket.ReceiveTimeout = 250;
             newSocket.Bind(new IPEndPoint(IPAddress.Any, LocalPort));
             socket = newSocket;
 
@@ -83,12 +91,31 @@ namespace Lidgren.Network
         }
 
         /// <summary>
-        /// Returns the oldest waiting message, or null when nothing waits.
+        /// Returns the oldest waiting message of an enabled type, or null when nothing waits.
         /// </summary>
         public NetIncomingMessage ReadMessage()
         {
             NetIncomingMessage message;
-            return received.TryDequeue(out message) ? message : null;
+
+            while (received.TryDequeue(out message))
+            {
+                Deliver(message);
+
+                if (configuration.IsMessageTypeEnabled(message.MessageType))
+                {
+                    return message;
+                }
+            }
+
+            return null;
+        }
+
+        /// <summary>
+        /// Milliseconds since the given Environment.TickCount are more than the limit.
+        /// </summary>
+        internal static bool Elapsed(int since, int milliseconds)
+        {
+            return unchecked(Environment.TickCount - since) > milliseconds;
         }
 
         /// <summary>
@@ -100,6 +127,19 @@ namespace Lidgren.Network
         /// Handles one datagram from this app, on the receive thread.
         /// </summary>
         internal abstract void Receive(PacketKind kind, IPEndPoint sender, byte[] payload);
+
+        /// <summary>
+        /// Sends keep-alives and ends the connections that have gone silent, on the receive
+        /// thread.
+        /// </summary>
+        internal abstract void KeepAlive();
+
+        /// <summary>
+        /// Sees each message as ReadMessage takes it from the queue, on the game's thread.
+        /// </summary>
+        internal virtual void Deliver(NetIncomingMessage message)
+        {
+        }
 
         /// <summary>
         /// Sends one datagram; does nothing once the peer is shut down.
@@ -121,14 +161,11 @@ namespace Lidgren.Network
         }
 
         /// <summary>
-        /// Queues a message for ReadMessage if its type is enabled.
+        /// Queues a message for ReadMessage, which drops it if its type is not enabled.
         /// </summary>
         internal void Enqueue(NetIncomingMessageType type, IPEndPoint sender, NetConnection connection, byte[] payload)
         {
-            if (configuration.IsMessageTypeEnabled(type))
-            {
-                received.Enqueue(new NetIncomingMessage(type, sender, connection, payload));
-            }
+            received.Enqueue(new NetIncomingMessage(type, sender, connection, payload));
         }
 
         internal void EnqueueStatus(NetConnectionStatus status, IPEndPoint sender, NetConnection connection)
@@ -156,12 +193,15 @@ namespace Lidgren.Network
                 }
                 catch (SocketException)
                 {
-                    // Closing the socket ends the wait this way; Windows also reports an earlier
-                    // send to a peer that has gone, which is not a reason to stop.
+                    // The receive timeout and closing the socket end the wait this way; Windows
+                    // also reports an earlier send to a peer that has gone, which is not a reason
+                    // to stop.
                 }
                 catch (ObjectDisposedException)
                 {
                 }
+
+                KeepAlive();
             }
         }
     }

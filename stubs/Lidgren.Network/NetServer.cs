@@ -1,5 +1,6 @@
 // A small stand-in for Lidgren.Network, written for this game from its callers. It has only the
 // members the game uses and runs over plain UDP.
+using System;
 using System.Collections.Generic;
 using System.Net;
 
@@ -11,7 +12,13 @@ namespace Lidgren.Network
     /// </summary>
     public class NetServer : NetPeer
     {
+        // The connections the game sees. They change only on the game's thread, as ReadMessage
+        // hands on their StatusChanged messages or the game disconnects them, so a count the game
+        // has checked stays true until its next read.
         private List<NetConnection> connections = new List<NetConnection>();
+        // Every connection the receive thread knows, including those whose news waits in the
+        // queue.
+        private List<NetConnection> peers = new List<NetConnection>();
 
         public NetServer(NetPeerConfiguration config) : base(config)
         {
@@ -26,10 +33,7 @@ namespace Lidgren.Network
         {
             get
             {
-                lock (connections)
-                {
-                    return new List<NetConnection>(connections);
-                }
+                return new List<NetConnection>(connections);
             }
         }
 
@@ -37,15 +41,13 @@ namespace Lidgren.Network
         {
             get
             {
-                lock (connections)
-                {
-                    return connections.Count;
-                }
+                return connections.Count;
             }
         }
 
         public void SendMessage(NetOutgoingMessage msg, NetConnection recipient, NetDeliveryMethod method)
         {
+            recipient.lastSent = Environment.TickCount;
             Send(PacketKind.Data, msg.ToArray(), recipient.RemoteEndPoint);
         }
 
@@ -63,9 +65,11 @@ namespace Lidgren.Network
         /// </summary>
         internal void Drop(NetConnection connection)
         {
-            lock (connections)
+            connections.Remove(connection);
+
+            lock (peers)
             {
-                connections.Remove(connection);
+                peers.Remove(connection);
             }
 
             Send(PacketKind.Disconnect, new byte[0], connection.RemoteEndPoint);
@@ -73,9 +77,51 @@ namespace Lidgren.Network
 
         protected override void SayGoodbye(string reason)
         {
-            foreach (NetConnection connection in Connections)
+            List<NetConnection> known;
+
+            lock (peers)
+            {
+                known = new List<NetConnection>(peers);
+            }
+
+            foreach (NetConnection connection in known)
             {
                 connection.Disconnect(reason);
+            }
+        }
+
+        internal override void Deliver(NetIncomingMessage message)
+        {
+            if (message.MessageType == NetIncomingMessageType.StatusChanged)
+            {
+                connections.Remove(message.SenderConnection);
+
+                if (message.Status == NetConnectionStatus.Connected)
+                {
+                    connections.Add(message.SenderConnection);
+                }
+            }
+        }
+
+        internal override void KeepAlive()
+        {
+            lock (peers)
+            {
+                for (int i = peers.Count - 1; i >= 0; i--)
+                {
+                    NetConnection connection = peers[i];
+
+                    if (Elapsed(connection.lastHeard, TimeoutAfter))
+                    {
+                        peers.RemoveAt(i);
+                        EnqueueStatus(NetConnectionStatus.Disconnected, connection.RemoteEndPoint, connection);
+                    }
+                    else if (Elapsed(connection.lastSent, KeepAliveAfter))
+                    {
+                        connection.lastSent = Environment.TickCount;
+                        Send(PacketKind.KeepAlive, new byte[0], connection.RemoteEndPoint);
+                    }
+                }
             }
         }
 
@@ -83,9 +129,14 @@ namespace Lidgren.Network
         {
             NetConnection connection;
 
-            lock (connections)
+            lock (peers)
             {
-                connection = connections.Find(c => c.RemoteEndPoint.Equals(sender));
+                connection = peers.Find(c => c.RemoteEndPoint.Equals(sender));
+
+                if (connection != null)
+                {
+                    connection.lastHeard = Environment.TickCount;
+                }
             }
 
             switch (kind)
@@ -100,18 +151,20 @@ namespace Lidgren.Network
                         break;
                     }
 
-                    if (ConnectionsCount >= configuration.MaximumConnections)
+                    lock (peers)
+                    {
+                        if (peers.Count < configuration.MaximumConnections)
+                        {
+                            connection = new NetConnection(this, sender);
+                            peers.Add(connection);
+                        }
+                    }
+
+                    if (connection == null)
                     {
                         // Refused: the client sees Disconnected.
                         Send(PacketKind.Disconnect, new byte[0], sender);
                         break;
-                    }
-
-                    connection = new NetConnection(this, sender);
-
-                    lock (connections)
-                    {
-                        connections.Add(connection);
                     }
 
                     Send(PacketKind.Accept, new byte[0], sender);
@@ -128,9 +181,9 @@ namespace Lidgren.Network
                 case PacketKind.Disconnect:
                     if (connection != null)
                     {
-                        lock (connections)
+                        lock (peers)
                         {
-                            connections.Remove(connection);
+                            peers.Remove(connection);
                         }
 
                         EnqueueStatus(NetConnectionStatus.Disconnected, sender, connection);
@@ -147,6 +200,9 @@ namespace Lidgren.Network
     {
         private NetServer server;
         private IPEndPoint remoteEndPoint;
+        // Environment.TickCount when this connection last heard from or sent to the client.
+        internal volatile int lastHeard = Environment.TickCount;
+        internal volatile int lastSent = Environment.TickCount;
 
         internal NetConnection(NetServer server, IPEndPoint remoteEndPoint)
         {
