@@ -113,6 +113,8 @@ namespace MeteorMadness.Tests
         [Fact]
         public void AnIdlePeerStaysConnectedAndOneThatStopsAnsweringIsReportedAsDisconnected()
         {
+            // The other netplay test leaves its host's flag set.
+            GameServer.HasOpponentConnected = false;
             GameServer.Initialize();
             try
             {
