@@ -78,7 +78,7 @@ namespace MeteorMadness.Tests
                 Assert.Equal(Messages.MessageList[6], GameHarness.Field<string>(harness.Screen<MainMenu>(), "currentMessage"));
             }
         }
-    
+
         /// <summary>
         /// Checks the condition every 20 ms, as a frame would, until it holds or the time is up.
         /// </summary>
