@@ -512,6 +512,8 @@ namespace MeteorMadness
 		/// </summary>
 		public void Update()
 		{
+			// The last reading becomes the old state before the new one is taken.
+			playerOldState = playerPadState;
 			// Only ids 1 to 4 read a pad. Any other id leaves playerPadState as it was, so every
 			// flag repeats its last value and Down or Released can never fire.
 			switch (id) {
@@ -533,7 +535,6 @@ namespace MeteorMadness
 			// would make Old equal State, and no Down or Released would ever report true.
 			CopyToPrevious ();
 			DumpState ();
-			playerOldState = playerPadState;
 		}
 		
 		/// <summary>

@@ -87,12 +87,17 @@ namespace MeteorMadness
         // The method to draw this credits block.
         public void Draw(SpriteBatch spritebatch, int yBase, SpriteFont spriteFont)
         {
-            // Heading sits 16 pixels below yBase and line i sits at yBase + 32 + 16 * i, centred
-            // on x = 400; this fixed layout ignores lineSpacing and the measured sizes, so
-            // changing lineSpacing alters BlockHeight but not where text is drawn.
-            spritebatch.DrawString(spriteFont, heading, new Vector2(400-spriteFont.MeasureString(heading).X/2, yBase+16), Color.White);
+            // Each text sits lineSpacing below the one before it and takes its measured height,
+            // centred on x = 400, the same steps that make up the block's height.
+            float y = yBase + lineSpacing;
+            spritebatch.DrawString(spriteFont, heading, new Vector2(400-spriteFont.MeasureString(heading).X/2, y), Color.White);
+            y += spriteFont.MeasureString(heading).Y;
             for (int i = 0; i < lines.Count; i++)
-                spritebatch.DrawString(spriteFont, lines[i], new Vector2(400-spriteFont.MeasureString(lines[i]).X/2, yBase+32+16*i), Color.White);
+            {
+                y += lineSpacing;
+                spritebatch.DrawString(spriteFont, lines[i], new Vector2(400-spriteFont.MeasureString(lines[i]).X/2, y), Color.White);
+                y += spriteFont.MeasureString(lines[i]).Y;
+            }
         }
     }
 

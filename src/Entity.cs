@@ -286,9 +286,9 @@ namespace MeteorMadness
 
             if (GameSettings.isNetworkGame)
             {
-                // A broadcast is sent only when both axes are non-zero, so movement along a single
-                // axis is never sent.
-                if (GameSettings.isHost && (speed.X != 0 && speed.Y != 0))
+                // A broadcast is sent whenever either axis is non-zero, so movement along a single
+                // axis is sent too.
+                if (GameSettings.isHost && (speed.X != 0 || speed.Y != 0))
                 {
                     ChangeBroadcast(this, EntityBroadcastType.StateChange);
                 }
@@ -336,9 +336,9 @@ namespace MeteorMadness
             // A single hit skips mass entirely and destroys at once.
             if (!singleHit)
             {
-                // Mass is a byte, so decrementing from 0 wraps to 255 and the entity survives 255
-                // more hits.
-                Mass--;
+                // Mass is a byte, so it is only decremented above 0; an entity with no mass left is
+                // destroyed.
+                if (Mass > 0) { Mass--; }
                 if (Mass > 0) 
                 {
                     if (GameSettings.isNetworkGame)
@@ -354,12 +354,10 @@ namespace MeteorMadness
 
             if (destructionSound != null)
             {
-                SoundEffectInstance temp;
+                // Played fire-and-forget, so the framework reuses its instances.
                 if (playSound)
                 {
-                    temp = destructionSound.CreateInstance();
-                    temp.IsLooped = false;
-                    temp.Play();
+                    destructionSound.Play();
                 }
             }
 

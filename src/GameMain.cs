@@ -314,12 +314,11 @@ namespace MeteorMadness
             energyBonus = -1;
             blackHoleCounter = 0;            
 
-            // When there are at least as many level tracks as the current skill, the track is
-            // loaded by the skill number itself. Otherwise the skill wraps around the list of
-            // tracks found on disk. For example, with 12 tracks and skill 15, 15 % 12 = 3, so
-            // trackNames[3] is used. This is a position in the list, not the number in the file
+            // When a level track carries the current skill's number, that track is loaded.
+            // Otherwise the skill wraps around the list of tracks found on disk. For example,
+            // with 12 tracks and skill 15, 15 % 12 = 3, so trackNames[3] is used. This is a position in the list, not the number in the file
             // name. Every main track needs a matching "_b" boost track.
-            if ((ulong) trackNames.Count >= GameSettings.Skill)
+            if (trackNames.Contains(string.Format("snd/bgm/Level/level{0}", GameSettings.Skill)))
             {
                 mainMusicTrack = soundContent.Load<SoundEffect>(string.Format("snd/bgm/Level/level{0}", GameSettings.Skill));
                 boostMusicTrack = soundContent.Load<SoundEffect>(string.Format("snd/bgm/Level/level{0}_b", GameSettings.Skill));
@@ -501,7 +500,7 @@ namespace MeteorMadness
             levelContent.Unload();
             soundContent.Unload();
 
-            if ((ulong) trackNames.Count >= GameSettings.Skill)
+            if (trackNames.Contains(string.Format("snd/bgm/Level/level{0}", GameSettings.Skill)))
             {
                 mainMusicTrack = soundContent.Load<SoundEffect>(string.Format("snd/bgm/Level/level{0}", GameSettings.Skill));
                 boostMusicTrack = soundContent.Load<SoundEffect>(string.Format("snd/bgm/Level/level{0}_b", GameSettings.Skill));
@@ -580,8 +579,9 @@ namespace MeteorMadness
                 omsg.Write((int) levelData.CellIDList[i].Value);
             }
 
-            // Connections[0] assumes exactly one guest is connected when the host starts.
-            GameServer.Server.SendMessage(omsg, GameServer.Server.Connections[0], NetDeliveryMethod.Unreliable);
+            // Connections[0] assumes exactly one guest is connected when the host starts. Both
+            // sides wait for this handshake, so it goes reliably.
+            GameServer.Server.SendMessage(omsg, GameServer.Server.Connections[0], NetDeliveryMethod.ReliableOrdered);
 
             //Get the greenlight from the client.
             NetIncomingMessage inc;
@@ -637,7 +637,7 @@ namespace MeteorMadness
             levelContent.Unload();
             soundContent.Unload();
 
-            if ((ulong)trackNames.Count >= GameSettings.Skill)
+            if (trackNames.Contains(string.Format("snd/bgm/Level/level{0}", GameSettings.Skill)))
             {
                 mainMusicTrack = soundContent.Load<SoundEffect>(string.Format("snd/bgm/Level/level{0}", GameSettings.Skill));
                 boostMusicTrack = soundContent.Load<SoundEffect>(string.Format("snd/bgm/Level/level{0}_b", GameSettings.Skill));
@@ -759,7 +759,7 @@ namespace MeteorMadness
 
             NetOutgoingMessage omsg = GameClient.Client.CreateMessage();
             omsg.Write((byte)NetDataFormat.StartRaceSignal);
-            GameClient.Client.SendMessage(omsg, NetDeliveryMethod.Unreliable);
+            GameClient.Client.SendMessage(omsg, NetDeliveryMethod.ReliableOrdered);
 
             musicTrackInstance.Play();
             boostTrackInstance.Play();

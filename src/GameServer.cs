@@ -110,8 +110,8 @@ namespace MeteorMadness
             // with the same boost and speed caps.
             message.Write(GameSettings.Skill);
 
-            // Unreliable delivery means this signal can be lost without a resend.
-            netServer.SendMessage(message, netServer.Connections[0], NetDeliveryMethod.Unreliable);
+            // Sent reliably, so a lost packet is resent and the guest still starts with this skill.
+            netServer.SendMessage(message, netServer.Connections[0], NetDeliveryMethod.ReliableOrdered);
         }
 
         // update an instance of the server

@@ -215,6 +215,8 @@ namespace MeteorMadness
             cellData.XmlResolver = null;
 
             cellData.Load(cellFile);
+            // The document is in memory now, so the file is closed before any value is parsed.
+            cellFile.Close();
             foreach (XmlNode entityNode in cellData.DocumentElement.ChildNodes)
             {
                 if (entityNode.Name == "ControlInput1")
@@ -293,7 +295,6 @@ namespace MeteorMadness
                     }
                 }
             }
-            cellFile.Close();
 
             // Applies the loaded volumes straight away. Values are not limited to any range here.
             SoundEffect.MasterVolume = GameSettings.soundVolume;

@@ -131,12 +131,12 @@ namespace MeteorMadness
             FileStream fileStream = File.Open(filePath, FileMode.Open);
             BinaryReader reader = new BinaryReader(fileStream);
             powerCount = reader.ReadInt32();
-            // Field order and widths must match SaveStats exactly: int, minutes then hours as
-            // UInt16, then eight ints.
+            // Field order and widths must match SaveStats exactly: int, minutes then whole hours
+            // as UInt16, then eight ints.
             int minutes = reader.ReadUInt16();
             int hours = reader.ReadUInt16();
-            // Only hours and minutes survive the round trip; days and seconds of the saved span
-            // are dropped, so 1 day 2 hours reloads as 2 hours.
+            // Days are kept as hours, so 1 day 2 hours reloads as 26 hours; the seconds of the
+            // saved span are dropped.
             powerTime = new TimeSpan(hours, minutes, 0);
             practiceMatches = reader.ReadInt32();
             arcadeWins = reader.ReadInt32();
@@ -159,7 +159,7 @@ namespace MeteorMadness
             BinaryWriter writer = new BinaryWriter(fileStream);
             writer.Write(powerCount);
             writer.Write((UInt16)powerTime.Minutes);
-            writer.Write((UInt16)powerTime.Hours);
+            writer.Write((UInt16)powerTime.TotalHours);
             writer.Write(practiceMatches);
             writer.Write(arcadeWins);
             writer.Write(arcadeLosses);

@@ -125,19 +125,25 @@ namespace MeteorMadness
                 GenerateLevel(maxCellCount, contentManager, soundContentManager, lightCellCount, mediumCellCount, heavyCellCount, warpzoneCellCount);
             }
 
-            // Run after the cells are built so the list matches cellList in order.
+            // Run after the cells are built so the list matches cellList in order. A skipped slot
+            // goes out as ID -1, which the guest's loader leaves empty too.
             if (GameSettings.isNetworkGame && GameSettings.isHost)
             {
                 foreach (Cell newCell in cellList)
                 {
+                    while (cellIDList.Count < newCell.CellVolume.Y / -600)
+                    {
+                        cellIDList.Add(new KeyValuePair<int, CellDensity>(-1, CellDensity.DENSITY_LIGHT));
+                    }
                     KeyValuePair<int, CellDensity> idPair = new KeyValuePair<int, CellDensity>(newCell.CellID, newCell.Density);
                     cellIDList.Add(idPair);
                 }
             }
 
-            // Each cell is 600 units tall and the level runs toward negative Y. For example, 20
-            // cells put the finish line at -12000.
-            finishLine = cellList.Count * 600 * -1;
+            // Each cell is 600 units tall and the level runs toward negative Y. The finish line
+            // lies one cell above the last cell's top, counting skipped slots. For example, 20
+            // cells put it at -12000.
+            finishLine = cellList.Count == 0 ? 0 : cellList[cellList.Count - 1].CellVolume.Y - 600;
         }
         /// <summary>
         /// Rebuilds a level from a host's cell list. It is used so that network peers play the same
@@ -151,7 +157,7 @@ namespace MeteorMadness
 
              LoadLevel(cellLayout, contentManager, soundContentManager);
 
-             finishLine = cellList.Count * 600 * -1;
+             finishLine = cellList.Count == 0 ? 0 : cellList[cellList.Count - 1].CellVolume.Y - 600;
         }
          
         /// <summary>
@@ -186,7 +192,7 @@ namespace MeteorMadness
                 do
                 {
                     // Each value is mapped below onto a CellDensity index.
-                    chosenDensity = rand.Next(0, 2); // We're neglecting MISC cells.
+                    chosenDensity = rand.Next(0, 3); // We're neglecting MISC cells.
 
                     if (!GameSettings.IsWarpLevel)
                     {
@@ -319,8 +325,8 @@ namespace MeteorMadness
                         {
                             int checkID = int.Parse(attribute.Value);
 
-                            // Warp and Misc have no case here, so any ID they give is ignored and
-                            // file 0 is used.
+                            // Misc has no case here, as its file count is not passed in, so any
+                            // ID it gives is ignored and file 0 is used.
                             switch (cellDensity)
                             {
                                 case CellDensity.DENSITY_LIGHT:
@@ -345,6 +351,16 @@ namespace MeteorMadness
                                     break;
                                 case CellDensity.DENSITY_HEAVY:
                                     if (checkID < heavyCellCount && checkID >= 0)
+                                    {
+                                        cellID = checkID;
+                                    }
+                                    else
+                                    {
+                                        cellID = -1;
+                                    }
+                                    break;
+                                case CellDensity.DENSITY_WARPZONE:
+                                    if (checkID < warpCellCount && checkID >= 0)
                                     {
                                         cellID = checkID;
                                     }

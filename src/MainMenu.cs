@@ -309,10 +309,14 @@ namespace MeteorMadness
 
         protected override void Dispose(bool disposing)
         {
-            // The local content manager is unloaded on every Dispose call, whatever the value of
-            // disposing.
+            // The menu's own sprite batch, generated textures and content manager are released on
+            // every Dispose call, whatever the value of disposing; disposing the content manager
+            // unloads it too.
             base.Dispose(disposing);
-            contentManager.Unload();
+            spriteBatch.Dispose();
+            menuBarColorTex.Dispose();
+            messageBarColor.Dispose();
+            contentManager.Dispose();
         }
 
         /// <summary>

@@ -88,7 +88,8 @@ namespace MeteorMadness
         List<NetGameInfo> waitingGames = new List<NetGameInfo>();
         /// <summary>
         /// Holds -1 when nothing is selectable, and otherwise an index into waitingGames.
-        /// Refreshing rebuilds the list without resetting this index.
+        /// Refreshing rebuilds the list without resetting this index; Browse brings it back to
+        /// the first game when the list has shrunk below it.
         /// </summary>
         int selectedGame = -1;
         
@@ -266,9 +267,9 @@ namespace MeteorMadness
 
                 if (waitingGames.Count > 0)
                 {
-                    // When games appear, the first one is selected. The index wraps at both ends,
-                    // so with 3 games Up from 0 moves to 2.
-                    if (selectedGame == -1)
+                    // When games appear, or the list shrinks below the selection, the first one is
+                    // selected. The index wraps at both ends, so with 3 games Up from 0 moves to 2.
+                    if (selectedGame == -1 || selectedGame >= waitingGames.Count)
                     {
                         selectedGame = 0;
                     }
@@ -809,9 +810,9 @@ namespace MeteorMadness
 
                     if (GameSettings.isHost == true && GameServer.HasOpponentConnected == true)
                     {
-                        // This subtracts verticalOffset where the other lines add it, so the line
-                        // moves up on taller screens.
-                        spriteBatch.DrawString(menuFont, createCommandText, new Vector2(backgroundRectangle.Center.X - menuFont.MeasureString(createCommandText).X / 2 + horizontalOffset, backgroundRectangle.Bottom - menuFont.MeasureString(createCommandText).Y - verticalOffset - 23), Color.White);
+                        // Adds verticalOffset like the other lines, so it stays just above the
+                        // footer on any screen.
+                        spriteBatch.DrawString(menuFont, createCommandText, new Vector2(backgroundRectangle.Center.X - menuFont.MeasureString(createCommandText).X / 2 + horizontalOffset, backgroundRectangle.Bottom - menuFont.MeasureString(createCommandText).Y + verticalOffset - 23), Color.White);
                     }
 
                     spriteBatch.DrawString(menuFont, waitFooter, new Vector2(backgroundRectangle.Center.X - menuFont.MeasureString(waitFooter).X / 2 + horizontalOffset, backgroundRectangle.Bottom - menuFont.MeasureString(waitFooter).Y - 16 + verticalOffset), Color.White);

@@ -145,7 +145,7 @@ namespace MeteorMadness
             // The stat strings are built once here, so the overlay shows the values as they stood
             // when the menu was created.
             statDisplayStrings.Add(string.Format("Power Count: {0}", GameStatistics.PowerCount));
-            statDisplayStrings.Add(string.Format("Power Time: {0}:{1}", currentTimeSpan.Hours, currentTimeSpan.Minutes));
+            statDisplayStrings.Add(string.Format("Power Time: {0}:{1}", (int)currentTimeSpan.TotalHours, currentTimeSpan.Minutes));
             statDisplayStrings.Add(string.Format("Practice Matches: {0}", GameStatistics.PracticeMatches));
             statDisplayStrings.Add(string.Format("Arcade Wins: {0}", GameStatistics.ArcadeWins));
             statDisplayStrings.Add(string.Format("Arcade Losses: {0}", GameStatistics.ArcadeLosses));
@@ -168,11 +168,9 @@ namespace MeteorMadness
                 menuSelection--;
             }
 
-            // A new instance is created for each move, so quick repeats can overlap instead of
-            // restarting one shared sound.
-            var cursorSoundInstance = cursorSound.CreateInstance();
-            cursorSoundInstance.IsLooped = false;
-            cursorSoundInstance.Play();
+            // Played fire-and-forget, so quick repeats can overlap instead of restarting one
+            // shared sound, and the framework reuses its instances.
+            cursorSound.Play();
         }
 
         private void SelectNextItem()
@@ -187,9 +185,7 @@ namespace MeteorMadness
                 menuSelection++;
             }
 
-            var cursorSoundInstance = cursorSound.CreateInstance();
-            cursorSoundInstance.IsLooped = false;
-            cursorSoundInstance.Play();
+            cursorSound.Play();
         }
         
         Color ReturnSelectColor(int i)
@@ -205,8 +201,8 @@ namespace MeteorMadness
             switch(menuSelection)
             {
                 // Stepping forward runs GAMEPAD, then KEYBOARD, then MOUSE, then back to GAMEPAD.
-                // Unlike stepping backward, this path does not check whether the other player
-                // already holds the mouse.
+                // As when stepping backward, the mouse is skipped while the other player holds
+                // it.
                 case 0:
                     if (GameSettings.PlayerOneControl == ControlInput.CONTROL_GAMEPAD)
                     {
@@ -214,7 +210,14 @@ namespace MeteorMadness
                     }
                     else if (GameSettings.PlayerOneControl == ControlInput.CONTROL_KEYBOARD)
                     {
-                        GameSettings.PlayerOneControl = ControlInput.CONTROL_MOUSE;
+                        if (GameSettings.PlayerTwoControl != ControlInput.CONTROL_MOUSE)
+                        {
+                            GameSettings.PlayerOneControl = ControlInput.CONTROL_MOUSE;
+                        }
+                        else
+                        {
+                            GameSettings.PlayerOneControl = ControlInput.CONTROL_GAMEPAD;
+                        }
                     }
                     else if (GameSettings.PlayerOneControl == ControlInput.CONTROL_MOUSE)
                     {
@@ -228,7 +231,14 @@ namespace MeteorMadness
                     }
                     else if (GameSettings.PlayerTwoControl == ControlInput.CONTROL_KEYBOARD)
                     {
-                        GameSettings.PlayerTwoControl = ControlInput.CONTROL_MOUSE;
+                        if (GameSettings.PlayerOneControl != ControlInput.CONTROL_MOUSE)
+                        {
+                            GameSettings.PlayerTwoControl = ControlInput.CONTROL_MOUSE;
+                        }
+                        else
+                        {
+                            GameSettings.PlayerTwoControl = ControlInput.CONTROL_GAMEPAD;
+                        }
                     }
                     else if (GameSettings.PlayerTwoControl == ControlInput.CONTROL_MOUSE)
                     {
@@ -300,9 +310,7 @@ namespace MeteorMadness
                     break;
             }
 
-            var cursorSoundInstance = cursorSound.CreateInstance();
-            cursorSoundInstance.IsLooped = false;
-            cursorSoundInstance.Play();
+            cursorSound.Play();
         }
 
         public void SelectPreviousValue()
@@ -414,9 +422,7 @@ namespace MeteorMadness
                     break;
             }
 
-            var cursorSoundInstance = cursorSound.CreateInstance();
-            cursorSoundInstance.IsLooped = false;
-            cursorSoundInstance.Play();
+            cursorSound.Play();
         }
 
         public override void Update(GameTime gameTime)

@@ -157,9 +157,10 @@ namespace MeteorMadness
                 particleList[i].Update();
                 if (particleList[i].LifeTime <= 0)
                 {
-                    // After RemoveAt the next particle slides into index i and is skipped by the
-                    // loop until the next update.
+                    // After RemoveAt the next particle slides into index i, so i steps back to
+                    // update it too.
                     particleList.RemoveAt(i);
+                    i--;
                 }
             }
         }

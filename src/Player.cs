@@ -984,8 +984,6 @@ namespace MeteorMadness
 
                 if (!isCPU)
                 {
-                    SoundEffectInstance drill;
-
                     if (playerID == 0)
                     {
                         if (GameSettings.PlayerOneControl == ControlInput.CONTROL_GAMEPAD)
@@ -1011,12 +1009,11 @@ namespace MeteorMadness
                         }
                     }
 
-                    // Limits the drill sound to one new instance every 60 ms, because touches can
-                    // repeat every frame.
+                    // Limits the drill sound to one play every 60 ms, because touches can repeat
+                    // every frame. Played fire-and-forget, so the framework reuses its instances.
                     if (gameTime.TotalGameTime > drillLastPlay + new TimeSpan(0, 0, 0, 0, 60))
                     {
-                        drill = drillingSound.CreateInstance();
-                        drill.Play();
+                        drillingSound.Play();
 
                         drillLastPlay = gameTime.TotalGameTime;
                     }

@@ -180,7 +180,7 @@ namespace MeteorMadness
             // Draw the header image.
             spriteBatch.Draw(screenTex, new Rectangle((RendererSettings.HorizontalResolution / 2) - (screenTex.Width / 2), (RendererSettings.VerticalResolution / 2) - (screenTex.Height / 2), screenTex.Width, screenTex.Height), Color.White);
             // Draw the text for the current skill level.
-            spriteBatch.DrawString(menuFont, skillString, new Vector2((RendererSettings.HorizontalResolution / 2) - menuFont.MeasureString(skillString).X, 320 + verticalOffset), Color.White);
+            spriteBatch.DrawString(menuFont, skillString, new Vector2((RendererSettings.HorizontalResolution / 2) - menuFont.MeasureString(skillString).X / 2, 320 + verticalOffset), Color.White);
 
             spriteBatch.End();
         }

@@ -93,10 +93,9 @@ namespace MeteorMadness
                 if (starsBG[i].Y > RendererSettings.VerticalResolution)
                 {
                     // A respawned star reappears between 600 pixels above the screen and its top
-                    // edge, staggering re-entry; the X range is fixed at 0 to 800 rather than the
-                    // resolution.
+                    // edge, staggering re-entry, anywhere across the screen's width.
                     starsBG[i].Y = starsGenerator.Next(-600, 0);
-                    starsBG[i].X = starsGenerator.Next(0, 800);
+                    starsBG[i].X = starsGenerator.Next(0, RendererSettings.HorizontalResolution);
                 }
             }
             for (int i = 0; i < 20; i++)
@@ -105,7 +104,7 @@ namespace MeteorMadness
                 if (starsMid[i].Y > RendererSettings.VerticalResolution)
                 {
                     starsMid[i].Y = starsGenerator.Next(-600, 0);
-                    starsMid[i].X = starsGenerator.Next(0, 800);
+                    starsMid[i].X = starsGenerator.Next(0, RendererSettings.HorizontalResolution);
                 }
             }
         }
@@ -137,7 +136,7 @@ namespace MeteorMadness
                 if (starsBG[i].Y > RendererSettings.VerticalResolution)
                 {
                     starsBG[i].Y = starsGenerator.Next(-600, 0);
-                    starsBG[i].X = starsGenerator.Next(0, 800);
+                    starsBG[i].X = starsGenerator.Next(0, RendererSettings.HorizontalResolution);
                 }
             }
             for (int i = 0; i < 20; i++)
@@ -146,7 +145,7 @@ namespace MeteorMadness
                 if (starsMid[i].Y > RendererSettings.VerticalResolution)
                 {
                     starsMid[i].Y = starsGenerator.Next(-600, 0);
-                    starsMid[i].X = starsGenerator.Next(0, 800);
+                    starsMid[i].X = starsGenerator.Next(0, RendererSettings.HorizontalResolution);
                 }
             }
         }

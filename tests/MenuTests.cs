@@ -110,6 +110,9 @@ namespace MeteorMadness.Tests
                 GameSettings.PlayerTwoControl = ControlInput.CONTROL_GAMEPAD;
                 harness.Press(Keys.Left);
                 Assert.Equal(ControlInput.CONTROL_KEYBOARD, GameSettings.PlayerTwoControl);
+                // Forward from the keyboard skips the mouse as well while player one holds it.
+                harness.Press(Keys.Right);
+                Assert.Equal(ControlInput.CONTROL_GAMEPAD, GameSettings.PlayerTwoControl);
                 harness.Press(Keys.Escape);
             }
         }

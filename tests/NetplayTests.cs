@@ -6,6 +6,7 @@ using System.Net.Sockets;
 using System.Reflection;
 using System.Threading;
 using Lidgren.Network;
+using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using Xunit;
 
@@ -34,8 +35,15 @@ namespace MeteorMadness.Tests
                 GameServer.Initialize();
                 try
                 {
-                    RunWithHost(harness, GameServer.UpdateWaitForClient,
-                        () => GameHarness.Field<List<NetGameInfo>>(lobby, "waitingGames").Count > 0);
+                    // Just after a refresh that found the host, a second game joins the list and is
+                    // selected; the next refresh finds the host alone, and Enter still joins it.
+                    List<NetGameInfo> games = GameHarness.Field<List<NetGameInfo>>(lobby, "waitingGames");
+                    RunWithHost(harness, GameServer.UpdateWaitForClient, () => games.Count == 1 &&
+                        GameHarness.Field<GameTime>(harness.Game, "gameTime").TotalGameTime - GameHarness.Field<TimeSpan>(lobby, "lastRefresh") < TimeSpan.FromSeconds(0.5));
+                    games.Add(games[0]);
+                    harness.Press(Keys.Down);
+                    Assert.Equal(1, GameHarness.Field<int>(lobby, "selectedGame"));
+                    RunWithHost(harness, GameServer.UpdateWaitForClient, () => games.Count == 1);
                     harness.Press(Keys.Enter);
                     RunWithHost(harness, GameServer.UpdateWaitForClient,
                         () => GameServer.HasOpponentConnected && GameHarness.Field<LobbyMenuMode>(lobby, "menuMode") == LobbyMenuMode.Wait);

@@ -1,5 +1,8 @@
 using System;
+using System.IO;
+using System.Linq;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Xunit;
 
@@ -107,6 +110,91 @@ namespace MeteorMadness.Tests
                 Assert.InRange(p1, 1, 99);
                 harness.RunUntil(() => ship.Position.Y < -1800, 5000);
                 Assert.True(GameHarness.Field<int>(game, "p1Percentage") < p1);
+            }
+        }
+
+        [Fact]
+        public void LevelsMixInHeavyCellsAndASkillPastTheNumberedTracksWrapsAround()
+        {
+            // Five tracks numbered from zero, level0 to level4, made from the shipped level1.
+            string tracks = Path.Combine(AppContext.BaseDirectory, "Content/snd/bgm/Level");
+            string[] copies = { "level0", "level2", "level3", "level4" };
+            foreach (string copy in copies)
+            {
+                File.Copy(Path.Combine(tracks, "level1.xnb"), Path.Combine(tracks, copy + ".xnb"), true);
+                File.Copy(Path.Combine(tracks, "level1_b.xnb"), Path.Combine(tracks, copy + "_b.xnb"), true);
+            }
+            try
+            {
+                using (GameHarness harness = StartRace("Single", "Practice", 5))
+                {
+                    LevelData level = GameHarness.Field<LevelData>(harness.Screen<GameMain>(), "levelData");
+                    Assert.Contains(level.CellList, cell => cell.Density == CellDensity.DENSITY_HEAVY);
+                }
+            }
+            finally
+            {
+                foreach (string copy in copies)
+                {
+                    File.Delete(Path.Combine(tracks, copy + ".xnb"));
+                    File.Delete(Path.Combine(tracks, copy + "_b.xnb"));
+                }
+            }
+        }
+
+        [Fact]
+        public void AHitCountsMassDownAndAnEntityWithNoMassLeftIsDestroyed()
+        {
+            GameSettings.isNetworkGame = false;
+            Entity entity = new Entity(Vector2.Zero, new Vector2(16, 16));
+            entity.Mass = 2;
+            entity.TakeDamage(false, false, true);
+            Assert.True(entity.Active);
+            Assert.Equal(1, entity.Mass);
+
+            entity.Mass = 0;
+            entity.TakeDamage(false, false, true);
+            Assert.False(entity.Active);
+        }
+
+        [Fact]
+        public void ALineFromAWideTextureEndsAtItsEndPoint()
+        {
+            using (GameHarness harness = new GameHarness())
+            {
+                GraphicsDevice device = harness.Game.GraphicsDevice;
+                using (RenderTarget2D target = new RenderTarget2D(device, 64, 8))
+                using (Texture2D texture = ColorTexture.Create(device, 4, 2, Color.White))
+                using (SpriteBatch spriteBatch = new SpriteBatch(device))
+                {
+                    device.SetRenderTarget(target);
+                    device.Clear(Color.Black);
+                    spriteBatch.Begin();
+                    spriteBatch.DrawLine(texture, new Vector2(8, 4), new Vector2(24, 4));
+                    spriteBatch.End();
+                    device.SetRenderTarget(null);
+
+                    Color[] pixels = new Color[64 * 8];
+                    target.GetData(pixels);
+                    Assert.Equal(Color.White, pixels[4 * 64 + 20]);
+                    Assert.Equal(Color.Black, pixels[4 * 64 + 40]);
+                }
+            }
+        }
+
+        [Fact]
+        public void ThePadsOldThumbsticksAreThePreviousUpdatesReading()
+        {
+            using (GameHarness harness = new GameHarness())
+            using (VirtualPad pad = new VirtualPad(harness))
+            {
+                Controller controller = new Controller(1);
+                pad.Axis(0, short.MaxValue);
+                controller.Update();
+                pad.Axis(0, 0);
+                controller.Update();
+                Assert.Equal(0, controller.ThumbSticksState.Left.X);
+                Assert.True(controller.ThumbSticksOld.Left.X > 0.5f);
             }
         }
 

@@ -21,6 +21,8 @@ namespace MeteorMadness.Tests
                 foreach (string file in files)
                     Assert.True(File.Exists(Path.Combine(AppContext.BaseDirectory, file)), file);
                 int launches = GameStatistics.PowerCount;
+                // More than a day of play: the days are kept as hours.
+                GameStatistics.PowerTime = new TimeSpan(1, 2, 3, 0);
 
                 // Quit is the last entry of the main menu.
                 for (int i = 0; i < 6; i++)
@@ -33,6 +35,7 @@ namespace MeteorMadness.Tests
                 GameStatistics.PowerCount = 0;
                 GameStatistics.LoadStats();
                 Assert.Equal(launches, GameStatistics.PowerCount);
+                Assert.Equal(new TimeSpan(26, 3, 0), GameStatistics.PowerTime);
             }
         }
     }

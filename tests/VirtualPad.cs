@@ -62,6 +62,13 @@ namespace MeteorMadness.Tests
             SDL_GameControllerUpdate();
         }
 
+        /// <summary>Sets an axis (SDL's order: 0 is the left stick's X) to a value from -32768 to 32767.</summary>
+        public void Axis(int axis, short value)
+        {
+            Assert(SDL_JoystickSetVirtualAxis(Joystick(), axis, value) == 0);
+            SDL_GameControllerUpdate();
+        }
+
         /// <summary>Unplugs the pad: MonoGame forgets it (as on SDL's removal event) and SDL drops it.</summary>
         public void Dispose()
         {
@@ -90,6 +97,7 @@ namespace MeteorMadness.Tests
         [DllImport("SDL2")] private static extern int SDL_JoystickGetDeviceInstanceID(int deviceIndex);
         [DllImport("SDL2")] private static extern IntPtr SDL_JoystickFromInstanceID(int instanceId);
         [DllImport("SDL2")] private static extern int SDL_JoystickSetVirtualButton(IntPtr joystick, int button, byte value);
+        [DllImport("SDL2")] private static extern int SDL_JoystickSetVirtualAxis(IntPtr joystick, int axis, short value);
         [DllImport("SDL2")] private static extern void SDL_GameControllerUpdate();
         [DllImport("SDL2")] private static extern IntPtr SDL_GetError();
     }
