@@ -316,8 +316,9 @@ namespace MeteorMadness
 
             // When a level track carries the current skill's number, that track is loaded.
             // Otherwise the skill wraps around the list of tracks found on disk. For example,
-            // with 12 tracks and skill 15, 15 % 12 = 3, so trackNames[3] is used. This is a position in the list, not the number in the file
-            // name. Every main track needs a matching "_b" boost track.
+            // with 12 tracks and skill 15, 15 % 12 = 3, so trackNames[3] is used. This is a
+            // position in the list, not the number in the file name. Every main track needs a
+            // matching "_b" boost track.
             if (trackNames.Contains(string.Format("snd/bgm/Level/level{0}", GameSettings.Skill)))
             {
                 mainMusicTrack = soundContent.Load<SoundEffect>(string.Format("snd/bgm/Level/level{0}", GameSettings.Skill));
