@@ -359,11 +359,9 @@ namespace MeteorMadness
                 selectedItem--;
             }
 
-            // A new instance per move lets quick repeated moves overlap instead of cutting each
-            // other off.
-            SoundEffectInstance cursorSoundInstance = cursorSound.CreateInstance();
-            cursorSoundInstance.IsLooped = false;
-            cursorSoundInstance.Play();
+            // Played fire-and-forget, so quick repeated moves overlap instead of cutting each
+            // other off, and the framework reuses its instances.
+            cursorSound.Play();
         }
 
         /// <summary>
@@ -380,9 +378,7 @@ namespace MeteorMadness
                 selectedItem++;
             }
 
-            SoundEffectInstance cursorSoundInstance = cursorSound.CreateInstance();
-            cursorSoundInstance.IsLooped = false;
-            cursorSoundInstance.Play();
+            cursorSound.Play();
         }
 
         /// <summary>

@@ -905,9 +905,7 @@ namespace MeteorMadness
                         SaveFile.SetAchievement(9);
                     }
                     
-                    SoundEffectInstance powerupSound = powerupCollectSound.CreateInstance();
-                    powerupSound.IsLooped = false;
-                    powerupSound.Play();
+                    powerupCollectSound.Play();
                 }
             }
 
@@ -927,9 +925,7 @@ namespace MeteorMadness
                         SaveFile.SetAchievement(9);
                     }
 
-                    SoundEffectInstance powerupSound = powerupCollectSound.CreateInstance();
-                    powerupSound.IsLooped = false;
-                    powerupSound.Play();
+                    powerupCollectSound.Play();
                 }
             }
 

@@ -84,9 +84,7 @@ namespace MeteorMadness
         {
             if (selectSound != null)
             {
-                SoundEffectInstance soundInstance = selectSound.CreateInstance();
-                soundInstance.IsLooped = false;
-                soundInstance.Play();
+                selectSound.Play();
             }
         }
 
