@@ -160,20 +160,29 @@ namespace MeteorMadness
 
             }
 
-            // Padding between achievements and unlocks; SaveData writes the same 3 ints.
-            for (int i = 0; i < 3; i++)     //Add some junk through here
+            // A file that ends here or among the unlocks is closed like one that ends among the
+            // achievements; what was read stays.
+            try
             {
-                targetReader.ReadInt32();
-            }
+                // Padding between achievements and unlocks; SaveData writes the same 3 ints.
+                for (int i = 0; i < 3; i++)     //Add some junk through here
+                {
+                    targetReader.ReadInt32();
+                }
 
-            // The unlocks are read in the same order SaveData writes them. A missing byte here
-            // throws EndOfStreamException, because only the achievement loop catches it.
-            autoModeUnlocked = targetReader.ReadBoolean();
-            debugButtonUnlocked = targetReader.ReadBoolean();
-            unchainedModeUnlocked = targetReader.ReadBoolean();
-            manualRechargeUnlocked = targetReader.ReadBoolean();
-            hardModeUnlocked = targetReader.ReadBoolean();
-            cometSkinUnlocked = targetReader.ReadBoolean();
+                // The unlocks are read in the same order SaveData writes them.
+                autoModeUnlocked = targetReader.ReadBoolean();
+                debugButtonUnlocked = targetReader.ReadBoolean();
+                unchainedModeUnlocked = targetReader.ReadBoolean();
+                manualRechargeUnlocked = targetReader.ReadBoolean();
+                hardModeUnlocked = targetReader.ReadBoolean();
+                cometSkinUnlocked = targetReader.ReadBoolean();
+            }
+            catch (EndOfStreamException)
+            {
+                targetFile.Close();
+                return;
+            }
 
             // The 14 trailing padding ints written by SaveData are never read.
             targetFile.Close();

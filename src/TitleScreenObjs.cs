@@ -171,6 +171,9 @@ namespace MeteorMadness
             spriteBatch.End();
             spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.Additive, null, null, null, null, RendererSettings.ViewMatrix);
 
+            // The trail sits in screen coordinates like the player, so no offset is taken off.
+            playerTrail.Draw(spriteBatch, Vector2.Zero);
+
             if (mainTex != null)
             {
                 // A half-size white copy inside the tinted frame gives a brighter core under
