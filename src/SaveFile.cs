@@ -136,34 +136,34 @@ namespace MeteorMadness
             FileStream targetFile = File.Open(loadPath, FileMode.Open);
             BinaryReader targetReader = new BinaryReader(targetFile);
 
-            // These skip the 13 leading padding ints written by SaveData; the counts in both
-            // methods must match exactly.
-            for (int i = 0; i < 13; i++)  //Add some initial junk data
-            {
-                targetReader.ReadInt32();
-            }
-
-            // Each achievement is one bool byte followed by one padding int. The loop is fixed at
-            // 13, so it must track achievementList.Count, which SaveData uses.
-            for (int i = 0; i < 13; i++)    //Adds complex achievement data (for those using a hex editor, good luck), and junk data
-            {
-                try
-                {
-                    achievementList[i].Acquired = targetReader.ReadBoolean();
-                    targetReader.ReadInt32();
-                }
-                catch (EndOfStreamException)
-                {
-                    targetFile.Close();
-                    return;
-                }
-
-            }
-
-            // A file that ends here or among the unlocks is closed like one that ends among the
-            // achievements; what was read stays.
+            // A file that ends anywhere before the trailing padding is closed and read no further;
+            // what was read stays.
             try
             {
+                // These skip the 13 leading padding ints written by SaveData; the counts in both
+                // methods must match exactly.
+                for (int i = 0; i < 13; i++)  //Add some initial junk data
+                {
+                    targetReader.ReadInt32();
+                }
+
+                // Each achievement is one bool byte followed by one padding int. The loop is fixed at
+                // 13, so it must track achievementList.Count, which SaveData uses.
+                for (int i = 0; i < 13; i++)    //Adds complex achievement data (for those using a hex editor, good luck), and junk data
+                {
+                    try
+                    {
+                        achievementList[i].Acquired = targetReader.ReadBoolean();
+                        targetReader.ReadInt32();
+                    }
+                    catch (EndOfStreamException)
+                    {
+                        targetFile.Close();
+                        return;
+                    }
+
+                }
+
                 // Padding between achievements and unlocks; SaveData writes the same 3 ints.
                 for (int i = 0; i < 3; i++)     //Add some junk through here
                 {
