@@ -151,17 +151,8 @@ namespace MeteorMadness
                 // 13, so it must track achievementList.Count, which SaveData uses.
                 for (int i = 0; i < 13; i++)    //Adds complex achievement data (for those using a hex editor, good luck), and junk data
                 {
-                    try
-                    {
-                        achievementList[i].Acquired = targetReader.ReadBoolean();
-                        targetReader.ReadInt32();
-                    }
-                    catch (EndOfStreamException)
-                    {
-                        targetFile.Close();
-                        return;
-                    }
-
+                    achievementList[i].Acquired = targetReader.ReadBoolean();
+                    targetReader.ReadInt32();
                 }
 
                 // Padding between achievements and unlocks; SaveData writes the same 3 ints.
