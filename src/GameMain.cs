@@ -940,10 +940,10 @@ namespace MeteorMadness
                 // packet is simply replaced by the next one.
                 NetOutgoingMessage playerPositionMsg = GameServer.Server.CreateMessage();
                 playerPositionMsg.Write((byte)NetDataFormat.PlayerPositionUpdate);
-                playerPositionMsg.Write((float)playerOne.Position.X);
-                playerPositionMsg.Write((float)playerOne.Position.Y);
-                playerPositionMsg.Write((float)playerTwo.Position.X);
-                playerPositionMsg.Write((float)playerTwo.Position.Y);
+                playerPositionMsg.Write(playerOne.Position.X);
+                playerPositionMsg.Write(playerOne.Position.Y);
+                playerPositionMsg.Write(playerTwo.Position.X);
+                playerPositionMsg.Write(playerTwo.Position.Y);
                 playerPositionMsg.Write(netUpdateList.Count);
                 GameServer.Server.SendMessage(playerPositionMsg, GameServer.Server.Connections[0],
                     NetDeliveryMethod.Unreliable);
@@ -952,7 +952,7 @@ namespace MeteorMadness
                 {
                     NetOutgoingMessage cellDumpMsg = GameServer.Server.CreateMessage();
                     cellDumpMsg.Write((byte)NetDataFormat.DumpCell);
-                    cellDumpMsg.Write((int)broadcastCellID);
+                    cellDumpMsg.Write(broadcastCellID);
                     GameServer.Server.SendMessage(cellDumpMsg, GameServer.Server.Connections[0],
                         NetDeliveryMethod.Unreliable);
                 }
@@ -974,8 +974,8 @@ namespace MeteorMadness
                         case EntityExistentialChange.NONE:
                             entityUpdateMsg.Write((byte) NetDataFormat.EntityMove);
                             entityUpdateMsg.Write(info.UniqueID);
-                            entityUpdateMsg.Write((float) info.PositionX);
-                            entityUpdateMsg.Write((float) info.PositionY);
+                            entityUpdateMsg.Write(info.PositionX);
+                            entityUpdateMsg.Write(info.PositionY);
                             break;
                     }
 
@@ -993,10 +993,10 @@ namespace MeteorMadness
                 // the player-two pair.
                 NetOutgoingMessage playerControlMsg = GameClient.Client.CreateMessage();
                 playerControlMsg.Write((byte)NetDataFormat.PlayerPositionUpdate);
-                playerControlMsg.Write((float)playerOne.Position.X);
-                playerControlMsg.Write((float)playerOne.Position.Y);
-                playerControlMsg.Write((float)playerTwo.Position.X);
-                playerControlMsg.Write((float)playerTwo.Position.Y);
+                playerControlMsg.Write(playerOne.Position.X);
+                playerControlMsg.Write(playerOne.Position.Y);
+                playerControlMsg.Write(playerTwo.Position.X);
+                playerControlMsg.Write(playerTwo.Position.Y);
                 GameClient.Client.SendMessage(playerControlMsg,
                     NetDeliveryMethod.Unreliable);
 

@@ -221,12 +221,12 @@ namespace MeteorMadness
             {
                 // Encoding must mirror LoadLeaderBoard: score 100 at row 0 is written as 123700,
                 // at row 1 as 247400. Large scores wrap silently in unchecked ulong arithmetic.
-                writer.Write(((UInt64)leaderBoardEntries[i].ScoreValue * 1237) * ((UInt64)i + 1));
+                writer.Write(leaderBoardEntries[i].ScoreValue * 1237 * ((UInt64)i + 1));
                 // Exactly eight chars per name are written, matching ReadChars(8) on load; a
                 // shorter name array throws here.
                 for (int c = 0; c < 8; ++c)
-                    writer.Write((char)leaderBoardEntries[i].PlayerName[c]);
-                writer.Write((UInt32)leaderBoardEntries[i].MaxLevel);
+                    writer.Write(leaderBoardEntries[i].PlayerName[c]);
+                writer.Write(leaderBoardEntries[i].MaxLevel);
                 // Writes at most 21 rows, but the count written above is the full list count, so
                 // load relies on its own index-20 stop.
                 if (i == 20)

@@ -21,11 +21,11 @@ namespace MeteorMadness
         /// <summary>
         /// Forward speed limit while boosting; the skill factor scales it in the constructor.
         /// </summary>
-        private float boostCap = (float)300.0f;
+        private float boostCap = 300.0f;
         /// <summary>
         /// Forward speed limit without boost; also scaled by skill.
         /// </summary>
-        private float speedCap = (float)3.0f;
+        private float speedCap = 3.0f;
         private const float horizSpeedCap = 3.25f;
 
         private double energy = 0;
@@ -58,7 +58,7 @@ namespace MeteorMadness
 
         public int PlayerID { get { return playerID; } }
         public int EnergyGague { get { return (int)energy; } }
-        public int MaxEnergy { get { return (int)maxEnergy; } }
+        public int MaxEnergy { get { return maxEnergy; } }
         public bool BoostFlag { get { return boostFlag; } }
         public bool Recharge { get { return recharge; } }
         public bool IsCPU { get { return isCPU; } set { isCPU = value; } }
@@ -150,7 +150,7 @@ namespace MeteorMadness
 
             if (GameSettings.Skill > 8)
             {
-                skill += (0.35f * (float)(GameSettings.Skill - 8));
+                skill += (0.35f * (GameSettings.Skill - 8));
             }
 
             boostCap *= skill;
@@ -178,7 +178,7 @@ namespace MeteorMadness
 
                 // The drill sheet is a horizontal strip of 64-pixel frames, so the frame count
                 // comes from the texture width.
-                totalFrames = (int)MainTex.Width / 64;
+                totalFrames = MainTex.Width / 64;
             }
             else
             {
@@ -292,7 +292,7 @@ namespace MeteorMadness
             if (currentTime > lastScaleChange + new TimeSpan(0, 0, 0, 0, 33))
             {
                 lastScaleChange = new TimeSpan(currentTime.Ticks);
-                cometScale = (float)scalePicker.Next(80, 125);
+                cometScale = scalePicker.Next(80, 125);
                 cometScale /= 100.0f;
             }
 
@@ -521,9 +521,9 @@ namespace MeteorMadness
             // old position and their speed changes take effect in this same move.
             base.Update(gameTime, entityList);
 
-            tempPos.X = tempPos.X + (float)Speed.X;
+            tempPos.X = tempPos.X + Speed.X;
             // Y falls as forward speed grows, so the race runs toward the top of the screen.
-            tempPos.Y = tempPos.Y - (float)Speed.Y;
+            tempPos.Y = tempPos.Y - Speed.Y;
 
             Position = tempPos;
 
@@ -613,7 +613,7 @@ namespace MeteorMadness
                                     null,
                                     playerColor,
                                     0.0f,
-                                    new Vector2((int)(MainTex.Width / 2), (int)(MainTex.Height / 2)),
+                                    new Vector2(MainTex.Width / 2, MainTex.Height / 2),
                                     cometScale,
                                     SpriteEffects.FlipVertically,
                                     0.0f);
@@ -623,7 +623,7 @@ namespace MeteorMadness
                     null,
                     Color.White,
                     0.0f,
-                    new Vector2((int)(MainTex.Width / 2), (int)(MainTex.Height / 2)),
+                    new Vector2(MainTex.Width / 2, MainTex.Height / 2),
                     cometScale * 0.75f,
                     SpriteEffects.FlipVertically,
                     0.0f);
@@ -690,11 +690,11 @@ namespace MeteorMadness
             {
                 // draw frame 1 (32x32 centered)
                 spriteBatch.Draw(MainTex,
-                                 new Rectangle((int)(HBox.Volume.X - screenPosition.X) + (int)(HBox.Volume.Width / 4),
-                                               (int)(HBox.Volume.Y - screenPosition.Y) + (int)(HBox.Volume.Height / 4),
-                                               (int)(HBox.Volume.Width / 2),
-                                               (int)(HBox.Volume.Height / 2)),
-                                 new Rectangle((int)(currentFrame * 64), 0, 64, 64),
+                                 new Rectangle((int)(HBox.Volume.X - screenPosition.X) + HBox.Volume.Width / 4,
+                                               (int)(HBox.Volume.Y - screenPosition.Y) + HBox.Volume.Height / 4,
+                                               HBox.Volume.Width / 2,
+                                               HBox.Volume.Height / 2),
+                                 new Rectangle(currentFrame * 64, 0, 64, 64),
                                  Color.White);
 
                 if (!stun)
@@ -702,9 +702,9 @@ namespace MeteorMadness
                     spriteBatch.Draw(MainTex,
                                     new Rectangle((int)(HBox.Volume.X - screenPosition.X),
                                                   (int)(HBox.Volume.Y - screenPosition.Y),
-                                                  (int)HBox.Volume.Width,
-                                                  (int)HBox.Volume.Height),
-                                    new Rectangle((int)(currentFrame * 64), 0, 64, 64),
+                                                  HBox.Volume.Width,
+                                                  HBox.Volume.Height),
+                                    new Rectangle(currentFrame * 64, 0, 64, 64),
                                     playerColor);
                 }
                 else
@@ -713,9 +713,9 @@ namespace MeteorMadness
                     spriteBatch.Draw(MainTex,
                                     new Rectangle((int)(HBox.Volume.X - screenPosition.X),
                                                   (int)(HBox.Volume.Y - screenPosition.Y),
-                                                  (int)HBox.Volume.Width,
-                                                  (int)HBox.Volume.Height),
-                                    new Rectangle((int)(currentFrame * 64), 0, 64, 64),
+                                                  HBox.Volume.Width,
+                                                  HBox.Volume.Height),
+                                    new Rectangle(currentFrame * 64, 0, 64, 64),
                                     Color.White);
                 }
             }

@@ -195,19 +195,17 @@ namespace MeteorMadness
             // in all.
             for (int i = 0; i < 13; i++)  //Add some initial junk data
             {
-                targetWriter.Write((Int32)junkGenerator.Next());
+                targetWriter.Write(junkGenerator.Next());
             }
 
             for (int i = 0; i < achievementList.Count; i++)    //Achievements and junk  data
             {
                 targetWriter.Write(achievementList[i].Acquired);
-                targetWriter.Write((Int32)junkGenerator.Next());
+                targetWriter.Write(junkGenerator.Next());
             }
             
             for (int i = 0; i < 3; i++)     //Add some junk through here
             {
-                // No cast here, but Random.Next already returns an int, so this still writes 4
-                // bytes.
                 targetWriter.Write(junkGenerator.Next());
             }
             
@@ -221,7 +219,7 @@ namespace MeteorMadness
 
             for (int i = 0; i < 14; i++)    //Write some more junk at the end of the file
             {
-                targetWriter.Write((Int32)junkGenerator.Next());
+                targetWriter.Write(junkGenerator.Next());
             }
 
             targetWriter.Flush();

@@ -64,8 +64,8 @@ namespace MeteorMadness
                     starMidScale = starMidScale * 1.125f;
 
                 // Set star speed to that of the player's.
-                starBGSpeed = (float)inputPlayer.Speed.Y / 3;
-                starMidSpeed = (float)inputPlayer.Speed.Y / 2;
+                starBGSpeed = inputPlayer.Speed.Y / 3;
+                starMidSpeed = inputPlayer.Speed.Y / 2;
             }
             // If not, slowly contract them to default scales.
             else
