@@ -198,7 +198,7 @@ namespace MeteorMadness
         {
             position = inputPosition;
             hbox = new HitBox(inputPosition, inputSize, CollisionType.COL_SOLID);
-            renderSize = new Vector2(inputSize.X, inputSize.Y);
+            renderSize = inputSize;
             // Position is already passed to the HitBox constructor; the extra Move keeps the box
             // placed the same way Update places it.
             hbox.Move(position);

@@ -212,7 +212,7 @@ namespace MeteorMadness
             {
                 // The tutorial's 2-second input lock counts from the time the component is
                 // created.
-                tutorialStart = new TimeSpan(currentTime.TotalGameTime.Ticks);
+                tutorialStart = currentTime.TotalGameTime;
             }
 
             // Arcade and Unchained start with 3 replay tokens and Hard with 0. Other modes keep
@@ -251,9 +251,7 @@ namespace MeteorMadness
                 {
                     // The stored name is relative to the content root, because soundContent.Load
                     // resolves it against that root.
-                    trackNames.Add(string.Format("snd/bgm/Level/level{1}", 
-                              soundContent.RootDirectory, 
-                              i));
+                    trackNames.Add(string.Format("snd/bgm/Level/level{0}", i));
                 }
             }
             
@@ -694,10 +692,8 @@ namespace MeteorMadness
                             int cellCount = inc.ReadInt32();
                             for (int i = 0; i < cellCount; i++)
                             {
-                                int cellID = 0;
-                                CellDensity cellDensity = CellDensity.DENSITY_LIGHT;
-                                cellID = inc.ReadInt32();
-                                cellDensity = (CellDensity)inc.ReadInt32();
+                                int cellID = inc.ReadInt32();
+                                CellDensity cellDensity = (CellDensity)inc.ReadInt32();
                                 cellDensityList.Add(new KeyValuePair<int, CellDensity>(cellID, cellDensity));
                             }
                             break;
@@ -1131,13 +1127,9 @@ namespace MeteorMadness
             }
             // In network games, incoming data is handled before anything else, so a disconnect
             // ends the frame early.
-            bool result;
-
             if (GameSettings.isNetworkGame == true)
             {
-                result = CollectNetData();
-
-                if (result == false)
+                if (CollectNetData() == false)
                 {
                     finished = true;
                     return;
@@ -1450,7 +1442,7 @@ namespace MeteorMadness
                                 }
                                 else
                                 {
-                                    tokenDisplay = tokenDisplay = string.Format("You have {0} replay tokens.                    ", replayTokens);
+                                    tokenDisplay = string.Format("You have {0} replay tokens.                    ", replayTokens);
                                     continueDisplay = "Press A to continue";
                                 }
                                 break;
@@ -1470,7 +1462,7 @@ namespace MeteorMadness
                                 }
                                 else
                                 {
-                                    tokenDisplay = tokenDisplay = string.Format("You have {0} replay tokens.                    ", replayTokens);
+                                    tokenDisplay = string.Format("You have {0} replay tokens.                    ", replayTokens);
                                     continueDisplay = "Press Enter to continue";
                                 }
                                 break;
@@ -1490,7 +1482,7 @@ namespace MeteorMadness
                                 }
                                 else
                                 {
-                                    tokenDisplay = tokenDisplay = string.Format("You have {0} replay tokens.                    ", replayTokens);
+                                    tokenDisplay = string.Format("You have {0} replay tokens.                    ", replayTokens);
                                     continueDisplay = "Press Enter to continue";
                                 }
                                 break;
@@ -1510,7 +1502,7 @@ namespace MeteorMadness
                                 }
                                 else
                                 {
-                                    tokenDisplay = tokenDisplay = string.Format("You have {0} replay tokens.                    ", replayTokens);
+                                    tokenDisplay = string.Format("You have {0} replay tokens.                    ", replayTokens);
                                     continueDisplay = "Press A to continue";
                                 }
                                 break;
@@ -1587,7 +1579,7 @@ namespace MeteorMadness
                                 }
                                 else
                                 {
-                                    tokenDisplay = tokenDisplay = string.Format("You have {0} replay tokens.                    ", replayTokens);
+                                    tokenDisplay = string.Format("You have {0} replay tokens.                    ", replayTokens);
                                     continueDisplay = "Press A to continue";
                                 }
                                 break;
@@ -1606,7 +1598,7 @@ namespace MeteorMadness
                                 }
                                 else
                                 {
-                                    tokenDisplay = tokenDisplay = string.Format("You have {0} replay tokens.                    ", replayTokens);
+                                    tokenDisplay = string.Format("You have {0} replay tokens.                    ", replayTokens);
                                     continueDisplay = "Press Enter to continue";
                                 }
                                 break;
@@ -1625,7 +1617,7 @@ namespace MeteorMadness
                                 }
                                 else
                                 {
-                                    tokenDisplay = tokenDisplay = string.Format("You have {0} replay tokens.                    ", replayTokens);
+                                    tokenDisplay = string.Format("You have {0} replay tokens.                    ", replayTokens);
                                     continueDisplay = "Press Enter to continue";
                                 }
                                 break;
@@ -1644,7 +1636,7 @@ namespace MeteorMadness
                                 }
                                 else
                                 {
-                                    tokenDisplay = tokenDisplay = string.Format("You have {0} replay tokens.                    ", replayTokens);
+                                    tokenDisplay = string.Format("You have {0} replay tokens.                    ", replayTokens);
                                     continueDisplay = "Press A to continue";
                                 }
                                 break;
@@ -2476,7 +2468,7 @@ namespace MeteorMadness
                     }
                     break;
                 case DebugType.DEBUG_ENTITIES:
-                    spriteBatch.DrawString(globalFont, string.Format("Nothing here"), 
+                    spriteBatch.DrawString(globalFont, "Nothing here", 
                         new Vector2((float) (base.Game.Window.ClientBounds.Width*0.0125), 
                                     (float) (base.Game.Window.ClientBounds.Height*0.0125)), 
                         Color.White);

@@ -102,9 +102,7 @@ namespace MeteorMadness
 
             // The message starts with a one-byte NetDataFormat tag so the receiver can switch on
             // it before reading the payload.
-            NetDataFormat dataType = NetDataFormat.StartGameSignal;
-
-            message.Write((byte)dataType);
+            message.Write((byte)NetDataFormat.StartGameSignal);
 
             // The host's skill setting goes with the start signal, so both machines build players
             // with the same boost and speed caps.
@@ -197,9 +195,7 @@ namespace MeteorMadness
 
                                 // Payload of ReadySignal is one boolean, so the client may also
                                 // withdraw readiness.
-                                bool opponentIsReady = message.ReadBoolean();
-
-                                isOpponentReady = opponentIsReady;
+                                isOpponentReady = message.ReadBoolean();
 
                                 break;
                         }

@@ -224,8 +224,7 @@ namespace MeteorMadness
                     // Only the first child of each setting is read.
                     if (entityNode.FirstChild.Name == "Input")
                     {
-                        int playerOneCon = int.Parse(entityNode.FirstChild.InnerText);
-                        playerOneControl = (ControlInput)playerOneCon;
+                        playerOneControl = (ControlInput)int.Parse(entityNode.FirstChild.InnerText);
                     }
                 }
 
@@ -233,8 +232,7 @@ namespace MeteorMadness
                 {
                     if (entityNode.FirstChild.Name == "Input")
                     {
-                        int playerTwoCon = int.Parse(entityNode.FirstChild.InnerText);
-                        playerTwoControl = (ControlInput)playerTwoCon;
+                        playerTwoControl = (ControlInput)int.Parse(entityNode.FirstChild.InnerText);
                     }
                 }
                 else

@@ -187,7 +187,7 @@ namespace MeteorMadness
             GenerateNewID();
             // The trigger box is copied from the hit box before the comet is moved, so it stays at
             // the placed position.
-            triggerVolume = new Microsoft.Xna.Framework.Rectangle(this.HBox.Volume.X, this.HBox.Volume.Y, this.HBox.Volume.Width, this.HBox.Volume.Height);
+            triggerVolume = this.HBox.Volume;
 
             // The comet itself starts 750 units above its trigger box.
             this.Position = new Microsoft.Xna.Framework.Vector2(this.Position.X, this.Position.Y - 750);

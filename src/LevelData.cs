@@ -116,7 +116,7 @@ namespace MeteorMadness
             cellPath = "Content/layouts/";
             // A fixed layout named after the skill, such as 3.xml, takes priority over random
             // generation.
-            if (File.Exists(String.Format(String.Format("{0}{1}.xml", cellPath, GameSettings.Skill))))
+            if (File.Exists(String.Format("{0}{1}.xml", cellPath, GameSettings.Skill)))
             {
                 LoadLevel(String.Format("{0}{1}.xml", cellPath, GameSettings.Skill), contentManager, soundContentManager, lightCellCount, mediumCellCount, heavyCellCount, warpzoneCellCount);
             }

@@ -145,9 +145,7 @@ namespace MeteorMadness
             
             GameClient.Initialize();
 
-            // Any value set here is overwritten, because GetMyAddress assigns the mask through its
-            // out parameter.
-            System.Net.IPAddress netMask = new System.Net.IPAddress(new byte[] { 255, 255, 255, 255 });
+            IPAddress netMask;
 
             localAddress = NetUtility.GetMyAddress(out netMask);
 
@@ -310,7 +308,7 @@ namespace MeteorMadness
                         GameClient.Client.Connect(waitingGames[selectedGame].GameEndpoint);
                         // The send time is recorded so the 3 second timeout below can be measured
                         // from it.
-                        requestIssueTime = new TimeSpan(gameTime.TotalGameTime.Ticks);
+                        requestIssueTime = gameTime.TotalGameTime;
                         isWaitingForResponse = true;
                     }
                 }
@@ -684,7 +682,7 @@ namespace MeteorMadness
                     {
                         hostEndpoint = new System.Net.IPEndPoint(hostIP, 14242);
                         GameClient.Client.Connect(hostEndpoint);
-                        requestIssueTime = new TimeSpan(gameTime.TotalGameTime.Ticks);
+                        requestIssueTime = gameTime.TotalGameTime;
                         isWaitingForResponse = true;
                         return;
                     }

@@ -291,7 +291,7 @@ namespace MeteorMadness
             // its upper bound of 125, giving a flicker.
             if (currentTime > lastScaleChange + new TimeSpan(0, 0, 0, 0, 33))
             {
-                lastScaleChange = new TimeSpan(currentTime.Ticks);
+                lastScaleChange = currentTime;
                 cometScale = scalePicker.Next(80, 125);
                 cometScale /= 100.0f;
             }

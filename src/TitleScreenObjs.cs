@@ -61,9 +61,6 @@ namespace MeteorMadness
         {
             speedGen = speedGenerator;
             positionGen = locationGenerator;
-
-            speedGen = speedGenerator;
-            positionGen = locationGenerator;
             waitTimerGen = new Random();
 
             position = inputPosition;
