@@ -157,12 +157,12 @@ namespace MeteorMadness
                         // skipped in network games so that peers place it in the same spot.
                         if (GameSettings.Skill > 2 && !GameSettings.isNetworkGame)
                         {
-                            int Location = 1;
+                            int direction = 1;
                             if (rand.Next(0, 100) >= 50)
                             {
-                                Location = -1;
+                                direction = -1;
                             }
-                            int offSet = rand.Next(7, 20) * Location;
+                            int offSet = rand.Next(7, 20) * direction;
                             entityLocation = new Vector2(entityLocation.X + offSet, entityLocation.Y);
                         }
                         BoostItemFill.MainTexture = contentManager.Load<Texture2D>("gfx/itm/boost");

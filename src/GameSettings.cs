@@ -203,45 +203,45 @@ namespace MeteorMadness
         /// </summary>
         public static void LoadSettings()
         {
-            string cellPath = AppContext.BaseDirectory + "/settings.xml";
+            string settingsPath = AppContext.BaseDirectory + "/settings.xml";
 
-            if (!File.Exists(cellPath))
+            if (!File.Exists(settingsPath))
             {
                 // Writes the current defaults first, so the file always exists before it is read.
                 SaveSettings();
             }
-            StreamReader cellFile = File.OpenText(cellPath);
-            XmlDocument cellData = new XmlDocument();
-            cellData.XmlResolver = null;
+            StreamReader settingsFile = File.OpenText(settingsPath);
+            XmlDocument settingsData = new XmlDocument();
+            settingsData.XmlResolver = null;
 
-            cellData.Load(cellFile);
+            settingsData.Load(settingsFile);
             // The document is in memory now, so the file is closed before any value is parsed.
-            cellFile.Close();
-            foreach (XmlNode entityNode in cellData.DocumentElement.ChildNodes)
+            settingsFile.Close();
+            foreach (XmlNode settingNode in settingsData.DocumentElement.ChildNodes)
             {
-                if (entityNode.Name == "ControlInput1")
+                if (settingNode.Name == "ControlInput1")
                 {
                     // Only the first child of each setting is read.
-                    if (entityNode.FirstChild.Name == "Input")
+                    if (settingNode.FirstChild.Name == "Input")
                     {
-                        playerOneControl = (ControlInput)int.Parse(entityNode.FirstChild.InnerText);
+                        playerOneControl = (ControlInput)int.Parse(settingNode.FirstChild.InnerText);
                     }
                 }
 
-                else if (entityNode.Name == "ControlInput2")
+                else if (settingNode.Name == "ControlInput2")
                 {
-                    if (entityNode.FirstChild.Name == "Input")
+                    if (settingNode.FirstChild.Name == "Input")
                     {
-                        playerTwoControl = (ControlInput)int.Parse(entityNode.FirstChild.InnerText);
+                        playerTwoControl = (ControlInput)int.Parse(settingNode.FirstChild.InnerText);
                     }
                 }
                 else
                 {
-                    if (entityNode.Name == "PlayerOneColor")
+                    if (settingNode.Name == "PlayerOneColor")
                     {
-                        if (entityNode.FirstChild.Name == "Color")
+                        if (settingNode.FirstChild.Name == "Color")
                         {
-                            int playerOneColorX = int.Parse(entityNode.FirstChild.InnerText);
+                            int playerOneColorX = int.Parse(settingNode.FirstChild.InnerText);
                             // Clamped only at the top. A negative index is stored as it is.
                             if (playerOneColorX >= PlayerColors.ColorList.Count)
                             {
@@ -250,11 +250,11 @@ namespace MeteorMadness
                             playerOneColor = playerOneColorX;
                         }
                     }
-                    if (entityNode.Name == "PlayerTwoColor")
+                    if (settingNode.Name == "PlayerTwoColor")
                     {
-                        if (entityNode.FirstChild.Name == "Color")
+                        if (settingNode.FirstChild.Name == "Color")
                         {
-                            int playerTwoColorX = int.Parse(entityNode.FirstChild.InnerText);
+                            int playerTwoColorX = int.Parse(settingNode.FirstChild.InnerText);
                             if (playerTwoColorX >= PlayerColors.ColorList.Count)
                             {
                                 playerTwoColorX = PlayerColors.ColorList.Count - 1;
@@ -263,32 +263,32 @@ namespace MeteorMadness
                         }
                     }
 
-                    if (entityNode.Name == "MusicVolume")
+                    if (settingNode.Name == "MusicVolume")
                     {
-                        if (entityNode.FirstChild.Name == "Value")
+                        if (settingNode.FirstChild.Name == "Value")
                         {
-                            musicVolume = float.Parse(entityNode.FirstChild.InnerText);
+                            musicVolume = float.Parse(settingNode.FirstChild.InnerText);
                         }
                     }
-                    if (entityNode.Name == "SoundFXVolume")
+                    if (settingNode.Name == "SoundFXVolume")
                     {
-                        if (entityNode.FirstChild.Name == "Value")
+                        if (settingNode.FirstChild.Name == "Value")
                         {
-                            soundVolume = float.Parse(entityNode.FirstChild.InnerText);
+                            soundVolume = float.Parse(settingNode.FirstChild.InnerText);
                         }
                     }
-                    if (entityNode.Name == "ShowTutorials")
+                    if (settingNode.Name == "ShowTutorials")
                     {
-                        if (entityNode.FirstChild.Name == "Value")
+                        if (settingNode.FirstChild.Name == "Value")
                         {
-                            showTutorials = bool.Parse(entityNode.FirstChild.InnerText);
+                            showTutorials = bool.Parse(settingNode.FirstChild.InnerText);
                         }
                     }
-                    if (entityNode.Name == "CanCaptureMouse")
+                    if (settingNode.Name == "CanCaptureMouse")
                     {
-                        if (entityNode.FirstChild.Name == "Value")
+                        if (settingNode.FirstChild.Name == "Value")
                         {
-                            canCaptureMouse = bool.Parse(entityNode.FirstChild.InnerText);
+                            canCaptureMouse = bool.Parse(settingNode.FirstChild.InnerText);
                         }
                     }
                 }
@@ -305,12 +305,12 @@ namespace MeteorMadness
         /// </summary>
         public static void SaveSettings()
         {
-            string cellPath = AppContext.BaseDirectory + "/settings.xml";
+            string settingsPath = AppContext.BaseDirectory + "/settings.xml";
             XmlWriterSettings xmlSettings = new XmlWriterSettings();
             xmlSettings.Indent = true;
             xmlSettings.IndentChars = "\t";
 
-            using (XmlWriter xmlOut = XmlWriter.Create(cellPath, xmlSettings))
+            using (XmlWriter xmlOut = XmlWriter.Create(settingsPath, xmlSettings))
             {
                 xmlOut.WriteStartDocument(true);
                 xmlOut.WriteStartElement("GameSettings");

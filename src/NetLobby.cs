@@ -363,9 +363,9 @@ namespace MeteorMadness
                             case NetIncomingMessageType.StatusChanged:
                                 // For a StatusChanged message the status is the first byte in the
                                 // payload.
-                                NetConnectionStatus tempStatus = (NetConnectionStatus)inMessage.ReadByte();
+                                NetConnectionStatus status = (NetConnectionStatus)inMessage.ReadByte();
                                 
-                                switch(tempStatus)
+                                switch(status)
                                 {
                                     case NetConnectionStatus.Connected:
                                         SetMode(LobbyMenuMode.Wait);
@@ -408,8 +408,8 @@ namespace MeteorMadness
                         }
                         break;
                     case NetIncomingMessageType.StatusChanged:
-                        NetConnectionStatus tempStatus = (NetConnectionStatus)inMessage.ReadByte();
-                        switch(tempStatus)
+                        NetConnectionStatus status = (NetConnectionStatus)inMessage.ReadByte();
+                        switch(status)
                         {
                             case NetConnectionStatus.Disconnected:
                                 SetMode(LobbyMenuMode.Browse);
@@ -706,9 +706,9 @@ namespace MeteorMadness
                         switch (inMessage.MessageType)
                         {
                             case NetIncomingMessageType.StatusChanged:
-                                NetConnectionStatus tempStatus = (NetConnectionStatus)inMessage.ReadByte();
+                                NetConnectionStatus status = (NetConnectionStatus)inMessage.ReadByte();
 
-                                switch (tempStatus)
+                                switch (status)
                                 {
                                     case NetConnectionStatus.Connected:
                                         SetMode(LobbyMenuMode.Wait);

@@ -789,11 +789,11 @@ namespace MeteorMadness
 
             base.Entity_EntityTouch(thisEntity, otherEntity, gameTime);
 
-            Entity temp = (Entity)otherEntity;
+            Entity other = (Entity)otherEntity;
 
             // Inactive entities are ignored, so a pickup removed earlier in this frame is not
             // collected twice.
-            if(!(temp.Active))
+            if(!(other.Active))
             {
                 return;
             }
@@ -801,7 +801,7 @@ namespace MeteorMadness
             if(otherEntity is Player)
             {
                 // Players bump each other apart at 3 units sideways, away from the other's side.
-                if((temp.Position.X - Position.X) > 0.0f)
+                if((other.Position.X - Position.X) > 0.0f)
                 {
                     Speed = new Vector2(-3.0f, Speed.Y);
                 }
@@ -890,7 +890,7 @@ namespace MeteorMadness
                 AddBoost(25);
                 boostSmallPopTimer = 90;
 
-                temp.Remove();
+                other.Remove();
 
                 // The CPU collects orbs but does not raise stats, unlock achievements or play
                 // sound.
@@ -914,7 +914,7 @@ namespace MeteorMadness
                 AddBoost(100);
                 boostPopTimer = 90;
 
-                temp.Remove();
+                other.Remove();
 
                 if (!isCPU)
                 {
@@ -931,7 +931,7 @@ namespace MeteorMadness
 
             if (otherEntity is Comet)
             {
-                Comet comet = (Comet)temp;
+                Comet comet = (Comet)other;
 
                 // An untriggered comet ends handling here, so it is never drilled or damaged.
                 if (comet.HasTriggered)
@@ -965,7 +965,7 @@ namespace MeteorMadness
 
             // A hitbox that takes damage marks this entity as drillable. Contact both drills it
             // and, in hard mode, stuns an unprotected player for 400 ms.
-            if (temp.HBox.Type == CollisionType.COL_TAKEDMG)
+            if (other.HBox.Type == CollisionType.COL_TAKEDMG)
             {
                 drilling = true;
 
@@ -1026,11 +1026,11 @@ namespace MeteorMadness
                 // boost or shield makes it so; in Unchained every hit is.
                 if (GameSettings.Mode != GameMode.GAME_UNCHAINED)
                 {
-                    temp.TakeDamage(boostFlag || shieldActiveFlag, !isCPU, isPlayerOne);
+                    other.TakeDamage(boostFlag || shieldActiveFlag, !isCPU, isPlayerOne);
                 }
                 else
                 {
-                    temp.TakeDamage(true, !isCPU, isPlayerOne);
+                    other.TakeDamage(true, !isCPU, isPlayerOne);
                 }
                 
             }
