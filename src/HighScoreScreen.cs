@@ -20,9 +20,9 @@ namespace MeteorMadness
         private const string nameCharacters = " ABCDEFGHIJKLMNOPQRSTUVWXYZ0123456789";
 
         /// <summary>
-        /// The table keeps this many rows, the count Main's qualifying check assumes.
+        /// The table keeps this many rows; Main's qualifying check uses the same count.
         /// </summary>
-        private const int tableRows = 20;
+        internal const int tableRows = 20;
 
         private SpriteBatch spriteBatch;
         private SpriteFont menuFont;

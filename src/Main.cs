@@ -377,7 +377,7 @@ namespace MeteorMadness
                 // With fewer than 20 entries any score qualifies. With 20 or more, the score must
                 // beat the lowest entry: 500 against a lowest of 480 opens entry, and 480 does
                 // not.
-                if (GameStatistics.LeaderBoardEntries.Count < 20)
+                if (GameStatistics.LeaderBoardEntries.Count < HighScoreScreen.tableRows)
                 {
                     highScoreScreen = new HighScoreScreen(this, GraphicsDevice, HighScoreMode.MODE_ENTER, spriteBatch, menuFont);
                     highScoreScreen.Enabled = true;

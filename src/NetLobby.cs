@@ -677,10 +677,10 @@ namespace MeteorMadness
                     System.Net.IPAddress hostIP;
 
                     // Text that does not parse is ignored, and the user can keep editing it. When
-                    // parsing succeeds the connection uses the fixed lobby port, 14242.
+                    // parsing succeeds the connection uses the lobby port the client is set to.
                     if (IPAddress.TryParse(ipAddressText, out hostIP))
                     {
-                        hostEndpoint = new System.Net.IPEndPoint(hostIP, 14242);
+                        hostEndpoint = new System.Net.IPEndPoint(hostIP, GameClient.Configuration.Port);
                         GameClient.Client.Connect(hostEndpoint);
                         requestIssueTime = gameTime.TotalGameTime;
                         isWaitingForResponse = true;

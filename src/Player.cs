@@ -134,7 +134,7 @@ namespace MeteorMadness
             // player slot.
             if (SaveFile.CometSkinUnlocked)
             {
-                if (ID == 0)
+                if (ID == PlayerIndex.One)
                 {
                     isCometSkin = GameSettings.PlayerOneComet;
                 }

@@ -147,9 +147,9 @@ namespace MeteorMadness
                     targetReader.ReadInt32();
                 }
 
-                // Each achievement is one bool byte followed by one padding int. The loop is fixed at
-                // 13, so it must track achievementList.Count, which SaveData uses.
-                for (int i = 0; i < 13; i++)    //Adds complex achievement data (for those using a hex editor, good luck), and junk data
+                // Each achievement is one bool byte followed by one padding int, one pair for each
+                // entry of achievementList, as SaveData writes them.
+                for (int i = 0; i < achievementList.Count; i++)    //Adds complex achievement data (for those using a hex editor, good luck), and junk data
                 {
                     achievementList[i].Acquired = targetReader.ReadBoolean();
                     targetReader.ReadInt32();

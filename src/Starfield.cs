@@ -15,10 +15,6 @@ namespace MeteorMadness
 
         // Starfield support instances.
         private Random starsGenerator = new Random();
-        /// <summary>
-        /// The Update and Draw loops use the literal counts 10 and 20, so these array lengths must
-        /// stay in step with them.
-        /// </summary>
         private Vector2[] starsBG = new Vector2[10];
         private Vector2[] starsMid = new Vector2[20];
         /// <summary>
@@ -36,13 +32,13 @@ namespace MeteorMadness
             starTex = inputContent.Load<Texture2D>("gfx/env/stardust");
 
             // Set initial position of all background stars.
-            for (int i = 0; i < 10; i++)
+            for (int i = 0; i < starsBG.Length; i++)
             {
                 starsBG[i].X = starsGenerator.Next(0, RendererSettings.HorizontalResolution);
                 starsBG[i].Y = starsGenerator.Next(0, RendererSettings.VerticalResolution);
             }
             // Set default position of all midground stars.
-            for (int i = 0; i < 20; i++)
+            for (int i = 0; i < starsMid.Length; i++)
             {
                 starsMid[i].X = starsGenerator.Next(0, RendererSettings.HorizontalResolution);
                 starsMid[i].Y = starsGenerator.Next(0, RendererSettings.VerticalResolution);
@@ -87,7 +83,7 @@ namespace MeteorMadness
             }
 
             // Move the star downwards every update, based on the speed j
-            for (int i = 0; i < 10; i++)
+            for (int i = 0; i < starsBG.Length; i++)
             {
                 starsBG[i].Y += starBGSpeed;
                 if (starsBG[i].Y > RendererSettings.VerticalResolution)
@@ -98,7 +94,7 @@ namespace MeteorMadness
                     starsBG[i].X = starsGenerator.Next(0, RendererSettings.HorizontalResolution);
                 }
             }
-            for (int i = 0; i < 20; i++)
+            for (int i = 0; i < starsMid.Length; i++)
             {
                 starsMid[i].Y += starMidSpeed;
                 if (starsMid[i].Y > RendererSettings.VerticalResolution)
@@ -130,7 +126,7 @@ namespace MeteorMadness
             starMidSpeed = 0.95f;
 
             // Move the star downwards every update, based on the speed j
-            for (int i = 0; i < 10; i++)
+            for (int i = 0; i < starsBG.Length; i++)
             {
                 starsBG[i].Y += starBGSpeed;
                 if (starsBG[i].Y > RendererSettings.VerticalResolution)
@@ -139,7 +135,7 @@ namespace MeteorMadness
                     starsBG[i].X = starsGenerator.Next(0, RendererSettings.HorizontalResolution);
                 }
             }
-            for (int i = 0; i < 20; i++)
+            for (int i = 0; i < starsMid.Length; i++)
             {
                 starsMid[i].Y += starMidSpeed;
                 if (starsMid[i].Y > RendererSettings.VerticalResolution)
