@@ -221,7 +221,7 @@ namespace MeteorMadness
         {
             base.Draw(gameTime);
 
-            // Tell the SprteBatch to begin.
+            // Tell the SpriteBatch to begin.
             spriteBatch.Begin(SpriteSortMode.Deferred, null, null, null, null, null, RendererSettings.ViewMatrix);
             // Clearing inside Begin is allowed because Deferred mode queues sprites until End, so
             // the clear still happens before any sprite reaches the screen.

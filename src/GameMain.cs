@@ -2300,7 +2300,7 @@ namespace MeteorMadness
                     replayCounter++;
 
                     // The Do Over achievement needs four token replays in a row on the same level.
-                    // The count resets when a level is won or skipped at 2157/2165.
+                    // The count resets when FinishLevel moves on to the next level.
                     if (replayCounter >= 4)
                     {
                         SaveFile.SetAchievement((int)Achievements.DO_OVER);

@@ -195,9 +195,8 @@ namespace MeteorMadness
                 char[] name = reader.ReadChars(8);
                 UInt32 level = reader.ReadUInt32();
                 
-                // Undoes the save encoding: the file holds score * 1237 * (row index + 1), so row
-                // 2 holding 9896 gives 9896 / 3 / 1237 = ... only when exact; e.g. 4948 at row 1
-                // gives 4948 / 2 / 1237 = 2.
+                // Undoes the save encoding: the file holds score * 1237 * (row index + 1), so
+                // 4948 at row 1 gives 4948 / 2 / 1237 = 2.
                 score /= (UInt64)(i + 1);
                 score /= 1237;
                 

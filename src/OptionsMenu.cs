@@ -13,7 +13,7 @@ namespace MeteorMadness
     internal class OptionsMenu : DrawableGameComponent
     {
         /// <summary>
-        /// These values are not used in the code shown.
+        /// These values are not used.
         /// </summary>
         private enum ControlDisplay : int
         {

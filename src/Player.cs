@@ -127,7 +127,7 @@ namespace MeteorMadness
             HBox.ChangeType(CollisionType.COL_GIVEDMG);
 
             // Mass is set high, the largest value a byte holds, so the player outweighs the other
-            // entities; how Entity uses it is not shown here.
+            // entities.
             Mass = 255;
 
             // The comet look applies only when it is unlocked in the save file and chosen for this
