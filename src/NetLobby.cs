@@ -4,7 +4,6 @@ using Lidgren.Network;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
-using MeteorMadness;
 using System.Net;
 namespace MeteorMadness
 {
